@@ -1,0 +1,6 @@
+/// <summary>
+/// Adds no members to PoisDataChangedParam.
+/// </summary>
+public class TenantsDataChangedParam : PoisDataChangedParam
+{
+}
