@@ -1,17 +1,20 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 /// <summary>
 /// The program's start. Unity would load the game's scenes and call its components; this does
-/// that part: it tells the SceneManager what each scene holds, loads the first scene and runs
-/// the frame loop until the process is stopped.
+/// that part: it tells the SceneManager what each scene holds (one GameObject per component, its
+/// Inspector values set before it wakes, as a loaded scene has them), loads the first scene and
+/// runs the frame loop until the process is stopped.
 /// </summary>
 public static class Program
 {
-    public const string MenuScene = "Menu";
-
     public static void Main(string[] args)
     {
         bool stop = false;
@@ -27,20 +30,210 @@ public static class Program
     /// <summary>Registers the scenes and loads the first one (the tests start the game here).</summary>
     public static void LoadFirstScene()
     {
-        SceneManager.Register(MenuScene, BuildMenuScene);
-        SceneManager.LoadScene(MenuScene);
+        SceneManager.Register(AppController.MenuScene, BuildMenuScene);
+        SceneManager.Register(AppController.LBSScene, BuildLBSScene);
+        SceneManager.Register(AppController.ARScene, BuildARScene);
+        SceneManager.LoadScene(AppController.MenuScene);
     }
 
-    static T Add<T>() where T : Component
+    /// <summary>
+    /// A component on its own object, woken after setup has set its Inspector values.
+    /// </summary>
+    static T Add<T>(Transform parent, Action<T> setup = null) where T : Component
     {
-        return new GameObject(typeof(T).Name).AddComponent<T>();
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        go.transform.SetParent(parent, false);
+        T c = go.AddComponent<T>();
+        setup?.Invoke(c);
+        go.SetActive(true);
+        return c;
     }
 
-    // The persistent objects come first; they stay when a later scene replaces this one.
+    static List<Sprite> BlankSprites(string name, int count)
+    {
+        var tex = new Texture2D(4, 4);
+        return Enumerable.Range(1, count).Select(i => Sprite.Create(tex, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f))).ToList();
+    }
+
+    // ------------------------------------------------------------------ the menu scene
     static void BuildMenuScene()
     {
-        Add<UIAnimationMgr>();
-        Add<UIDebug>();
-        Add<UIDiceAnimator>();
+        // The persistent objects are built once; later loads of the menu find them still there.
+        if (null == App.Instance)
+        {
+            BuildPersistentObjects();
+        }
+        Add<MenuController>(null);
+        Add<UIMenu>(null);
+    }
+
+    static void BuildPersistentObjects()
+    {
+        var root = new GameObject("Persistent").transform;
+        UnityEngine.Object.DontDestroyOnLoad(root);
+
+        // Everything logs through UILog, so it wakes first.
+        Add<UILog>(root);
+        Add<EventSystem>(root);
+        Add<NativeApp>(root);
+        Add<NativeAppIOS>(root);
+        Add<WebPicCacher>(root);
+        Add<WebPicDownloader>(root, d =>
+        {
+            foreach (WPDLChannel ch in Enum.GetValues(typeof(WPDLChannel)))
+            {
+                d.gameObject.AddComponent<WebPicDownloadChannel>().channel = ch;
+                for (int i = 0; i < 2; i++)
+                {
+                    d.gameObject.AddComponent<WebPicDownloadHelper>().channel = ch;
+                }
+            }
+        });
+        Add<Sound>(root, s =>
+        {
+            s.bg_music_volume_event_down_pct = 0.3f;
+            foreach (var a in new[] { s.button_click_as, s.open_box_as, s.def_loc_bg_music_source })
+            {
+                a.clip = new AudioClip { name = a.name };
+            }
+        });
+        Add<XMLYPlayer>(root);
+        Add<AndroidPermissionHelper>(root);
+        Add<DeviceOrientationMonitor>(root);
+        Add<AMapLocationHelperMono>(root, a =>
+        {
+            a.points = new List<AMapLocationHelperMono.AreaCenterPoint>();
+            a.androidkeys = new List<AMapLocationHelperMono.KeyData>();
+            a.iOSkeys = new List<AMapLocationHelperMono.KeyData>();
+            a.max_no_data_time = 10;
+        });
+        Add<ScreenShot>(root);
+        Add<UIAnimationMgr>(root);
+        Add<UIDebug>(root);
+        Add<UIDiceAnimator>(root, d =>
+        {
+            d.anim_spr = BlankSprites("dice_anim", 6);
+            d.result_spr = BlankSprites("dice", 6);
+        });
+
+        // The data managers.
+        Add<GameSetting>(root);
+        Add<APIToken>(root);
+        Add<CheckVersion>(root);
+        Add<Player>(root);
+        Add<PlayerHeadIcon>(root);
+        Add<HeadFrames>(root);
+        Add<TeachData>(root);
+        Add<Tenants>(root);
+        Add<Boxes>(root);
+        Add<LBSPois>(root);
+        Add<DailyBoxPrize>(root);
+        Add<PhotoFrame>(root);
+        Add<ARPic>(root);
+        Add<Bag>(root);
+        Add<BagItemTypeGrouping>(root);
+        Add<BagFormula>(root);
+        Add<Exchange>(root);
+        Add<InviteCode>(root);
+        Add<MiniProg>(root);
+        Add<Announcement>(root);
+        Add<Message>(root);
+        Add<FeedBack>(root);
+        Add<Events>(root);
+        Add<Tasks>(root);
+        Add<CurTask>(root);
+        Add<CurActivityEvent>(root);
+
+        Add<App>(root);
+        Add<AppController>(root);
+
+        // The screens and popups.
+        Add<UIStore>(root);
+        Add<UIPop>(root);
+        Add<UIPopPrize>(root);
+        Add<UIPopText>(root);
+        Add<UIPopInput>(root);
+        Add<UIPopCopy>(root);
+        Add<UIPopPrivacy>(root);
+        Add<UILog_Debug>(root);
+        Add<UIGameSetting>(root);
+        Add<UIAnnouncement>(root);
+        Add<UIBag>(root);
+        Add<UIBagItemDetail>(root);
+        Add<UIBagItemSell>(root);
+        Add<UIBagItemUse>(root);
+        Add<UIBagItemCombin>(root);
+        Add<UIExchange>(root);
+        Add<UIPlayerSetting>(root);
+        Add<UIPlayerFeedBack>(root);
+        Add<UIMission>(root, m => m.items[0].tags = new Image[] { NewImage(m.items[0].transform), NewImage(m.items[0].transform), NewImage(m.items[0].transform) });
+        Add<UIMissionChapter>(root);
+        Add<UIEventTrigger>(root);
+        Add<UIEventStory>(root);
+        Add<UIEventActivity>(root);
+        Add<UIEventDiceThrow>(root);
+        Add<UIEventFingerGuess>(root);
+        Add<UIEventGuessSize>(root);
+        Add<UIScreenShot>(root);
+        Add<UIScreenShotShare>(root);
+        Add<UIVideoTest>(root);
+        Add<UIPlayerSettingFrameList>(root);
+        Add<UIPlayerSettingIconList>(root);
+        Add<UIDownloadSlider>(root);
+        Add<UIUpdateLoadTarget>(root);
+        Add<InputFieldBugSolver>(root);
+        Add<ButtonClickSound>(root);
+        Add<ImagePictureHolder>(root);
+        Add<WebPicTest>(root, t => t.pics = new List<string> { Constants.api_server + "pic/test1_32x32.png", Constants.api_server + "pic/test2_48x24.png" });
+    }
+
+    static Image NewImage(Transform parent)
+    {
+        var go = new GameObject("Image");
+        go.transform.SetParent(parent, false);
+        return go.AddComponent<Image>();
+    }
+
+    // ------------------------------------------------------------------ the LBS scene
+    static void BuildLBSScene()
+    {
+        var cam = new GameObject("Main Camera") { tag = "MainCamera" };
+        cam.AddComponent<Camera>();
+        Add<EasyARManager>(cam.transform);
+        Add<LBSEffectPlayer>(null);
+        Add<LBSPoiManager>(null);
+        Add<LBSPoiUICacher>(null, c => c.poi_ui_prefabs = new List<LBSPoiUI>
+        {
+            NewPrefab<LBSPoiTenant>(c.transform),
+            NewPrefab<LBSPoiStall>(c.transform),
+            NewPrefab<LBSPoiNavPoint>(c.transform),
+            NewPrefab<LBSPoiBox>(c.transform),
+        });
+        Add<StepCounter>(null);
+        Add<Security>(null);
+        Add<UIHUD>(null);
+        Add<UIHudEvent>(null);
+        Add<UIHudMission>(null);
+        Add<UIHudUserInfo>(null);
+        Add<UIMessage>(null);
+        Add<UIMiniProg>(null);
+        Add<UIReturnLogin>(null);
+        Add<MelnoNexDebug>(null);
+        Add<LBSGame>(null);
+    }
+
+    static LBSPoiUI NewPrefab<T>(Transform parent) where T : LBSPoiUI
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        go.transform.SetParent(parent, false);
+        return go.AddComponent<T>();
+    }
+
+    // ------------------------------------------------------------------ the AR scene
+    static void BuildARScene()
+    {
+        Add<ARGameController>(null);
     }
 }

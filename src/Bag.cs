@@ -108,7 +108,7 @@ public class Bag : DataManager<Bag, BagDataChangedParam>
 	/// While a request is running, callers share the same coroutine, so overlapping refreshes
 	/// collapse into one.
 	/// </summary>
-	public Coroutine RefreshBag(bool pop_error)
+	public Coroutine RefreshBag(bool pop_error = false)
 	{
 		if (cor_refresh_bag == null) {
 			cor_refresh_bag = StartCoroutine(RunRefreshBag(pop_error));
@@ -305,8 +305,7 @@ public class Bag : DataManager<Bag, BagDataChangedParam>
 			MonoSingleton<UIPop>.Instance.ShowOKCancel(String.Format("使用成功！请向商家展示确认，或先截图保存到相册中！\n订单编号：{0}", ordernum), pop_ok, pop_cancel);
 			MonoSingleton<UIPop>.Instance.SetYesCanceText("截图保存", "关闭");
 			// A tap on the cover counts as pressing "截图保存".
-			MonoSingleton<UIPop>.Instance.SetClickCoverBehavior(UIPop.ClickCoverBehavior.Yes);
-			MonoSingleton<UIPop>.Instance.CallbackBeforeHide();
+			MonoSingleton<UIPop>.Instance.SetClickCoverBehavior(UIClickCoverBehavior.Yes, null);
 
 			yield return new WaitWhile(() => 0 == save_album_success);
 			yield return null;

@@ -5,6 +5,9 @@ public enum MessageType
 	None,
 	NoticeBroadcast,
 	WinMessage,
+	Local,
+	User,
+	Sys,
 }
 
 public class MessageData
@@ -51,6 +54,8 @@ public enum MessageDataChangedType
 	Add,
 	Update,
 	Del,
+	MessageListChanged,
+	NewMessageAdded,
 }
 
 public class MessageDataChangedParam : DataChangedParam

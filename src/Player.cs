@@ -234,13 +234,13 @@ public class Player : DataManager<Player, PlayerDataChangedParam>
     /// <summary>
     /// 判断是不是游客，一般在调用需要权限的接口前判断是不是游客，是游客的话提示游客再调用引导输入手机号绑定
     /// </summary>
-    public bool CheckGuest(bool pop_return_login)
+    public bool CheckGuest(bool show_tips = false)
     {
         // Returns true for any guest, whether or not the prompt is shown. The prompt appears only
         // in LBS mode.
         if (PlayerType.Guest == PlayerType)
         {
-            if (pop_return_login)
+            if (show_tips)
             {
                 if (App.IsRunLBS())
                 {

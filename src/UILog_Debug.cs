@@ -77,7 +77,7 @@ public class UILog_Debug : MonoSingleton<UILog_Debug>
         // login or menu screens.
         if (App.IsRunLBS() || App.IsRunAR())
         {
-            Player.Instance.UpdatePlayerData(false);
+            Player.Instance.UpdatePlayerData();
         }
     }
     public void RefreshBag()

@@ -1,21 +1,38 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test starts the game afresh: a new data folder, every object of the last test ended,
-/// and the first scene loaded through the host.
+/// Each test starts the game afresh: the stand-in server back at its seed, a new data folder,
+/// every object of the last test ended, and the first scene loaded through the host. The server
+/// runs in-process on a free loopback port for the whole run, and GAME_API_SERVER points at it.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
+    protected static readonly GameServer Server = StartServer();
     protected readonly string DataDir;
+
+    static GameServer StartServer()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        var server = new GameServer(port);
+        server.Start();
+        Environment.SetEnvironmentVariable("GAME_API_SERVER", server.BaseUrl);
+        return server;
+    }
 
     protected GameTest()
     {
         EngineLoop.Reset();
+        Server.Reset();
         DataDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataDir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
@@ -33,8 +50,15 @@ public abstract class GameTest : IDisposable
         Assert.True(EngineLoop.RunUntil(condition, seconds), "timed out");
     }
 
+    /// <summary>Runs the start (token, version, login) until the LBS game waits for its start.</summary>
+    protected static void EnterLBS()
+    {
+        WaitFor(() => App.IsRunLBS() && LBSGame.Instance != null);
+    }
+
     public virtual void Dispose()
     {
+        Assert.Empty(EngineLoop.Exceptions);
         EngineLoop.Reset();
         try { Directory.Delete(DataDir, true); } catch (IOException) { }
     }

@@ -14,6 +14,10 @@ namespace AudioStream
         public void Stop() { isPlaying = false; isPaused = false; }
     }
 
-    public class AudioStream : AudioStreamBase { }
+    public class AudioStream : AudioStreamBase
+    {
+        /// <summary>Decode with the plug-in's older decoder.</summary>
+        public bool use_legacy;
+    }
     public class AudioStreamDownload : AudioStreamBase { }
 }

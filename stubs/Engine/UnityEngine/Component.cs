@@ -53,10 +53,13 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName)
         {
             var m = Runtime.FindMethod(GetType(), methodName, 0);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
+            var co = StartCoroutine((IEnumerator)m.Invoke(this, null));
+            if (co != null) co.method = methodName;
+            return co;
         }
         public void StopCoroutine(Coroutine routine) { Runtime.StopCoroutine(this, routine); }
         public void StopCoroutine(IEnumerator routine) { Runtime.StopCoroutine(this, routine); }
+        public void StopCoroutine(string methodName) { Runtime.StopCoroutine(this, methodName); }
         public void StopAllCoroutines() { Runtime.StopAllCoroutines(this); }
         public void Invoke(string methodName, float time) { Runtime.ScheduleInvoke(this, methodName, time, -1f); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { Runtime.ScheduleInvoke(this, methodName, time, repeatRate); }

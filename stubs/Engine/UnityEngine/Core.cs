@@ -56,7 +56,7 @@ namespace UnityEngine
         static void Write(LogType type, object message)
         {
             string s = message == null ? "Null" : message.ToString();
-            lock (Console.Out) Console.Out.WriteLine(type == LogType.Log ? s : type + ": " + s);
+            lock (Console.Out) Console.Out.WriteLine(type == LogType.Log || type == LogType.Warning ? s : type + ": " + s);
             Application.RaiseLog(s, type);
         }
     }
@@ -217,7 +217,15 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return MouseButtonsDown.Contains(button); }
         public static bool GetMouseButtonUp(int button) { return false; }
         public static int touchCount { get { return 0; } }
+        public static readonly Gyroscope gyro = new Gyroscope();
         public static bool anyKeyDown { get { return KeysDown.Count > 0; } }
+    }
+
+    // The device's gyroscope: its attitude is what the host or a test sets (the phone lying flat by default).
+    public class Gyroscope
+    {
+        public bool enabled;
+        public Quaternion attitude = Quaternion.identity;
     }
 
     public class TouchScreenKeyboard

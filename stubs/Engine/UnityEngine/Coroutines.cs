@@ -12,6 +12,7 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator root;
+        internal string method;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waiting;
         internal bool done;
@@ -107,6 +108,12 @@ namespace UnityEngine
         internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             foreach (var co in coroutines.Where(c => ReferenceEquals(c.owner, owner) && ReferenceEquals(c.root, routine)).ToList())
+                StopCoroutine(owner, co);
+        }
+
+        internal static void StopCoroutine(MonoBehaviour owner, string methodName)
+        {
+            foreach (var co in coroutines.Where(c => ReferenceEquals(c.owner, owner) && c.method == methodName).ToList())
                 StopCoroutine(owner, co);
         }
 

@@ -127,12 +127,14 @@ namespace UnityEngine
     {
         public AndroidJavaObject(string className, params object[] args) { }
         protected AndroidJavaObject() { }
+        // A Java object asked for is another plain object; any other answer is the default value.
+        static T Answer<T>() { return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject() : default(T); }
         public void Call(string methodName, params object[] args) { }
-        public T Call<T>(string methodName, params object[] args) { return default(T); }
+        public T Call<T>(string methodName, params object[] args) { return Answer<T>(); }
         public void CallStatic(string methodName, params object[] args) { }
-        public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
-        public T Get<T>(string fieldName) { return default(T); }
-        public T GetStatic<T>(string fieldName) { return default(T); }
+        public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(); }
+        public T Get<T>(string fieldName) { return Answer<T>(); }
+        public T GetStatic<T>(string fieldName) { return Answer<T>(); }
         public void Dispose() { }
     }
     public class AndroidJavaClass : AndroidJavaObject

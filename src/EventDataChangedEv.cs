@@ -1,0 +1,9 @@
+/// <summary>
+/// What changed in the event list.
+/// </summary>
+public enum EventDataChangedEv
+{
+    Init,
+    UpdateOne,
+    UpdateList,
+}

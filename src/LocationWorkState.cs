@@ -1,0 +1,10 @@
+/// <summary>
+/// State of the location service.
+/// </summary>
+public enum LocationWorkState
+{
+    WaitStart,
+    LocError,
+    EverythingOK,
+    NoNewLocLongTime,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Why the points of interest changed.
+/// </summary>
+public enum PoisDataChangAct
+{
+    NewGame,
+    OpenedBoxRemoved,
+    UpdateList,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// What changed in the task list.
+/// </summary>
+public enum TaskDataChangedEv
+{
+    Init,
+    UpdateOne,
+    UpdateList,
+}

@@ -1,0 +1,122 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+/// <summary>
+/// The places around the player that are no boxes: shops, sights, public places and car parks,
+/// by tenant id. Every change is announced with the places removed and added.
+/// </summary>
+public class Tenants : DataManager<Tenants, TenantsDataChangedParam>
+{
+    public ListDict<int, LBSPoi> tenants { get; private set; }
+
+    /// <summary>
+    /// Fake tenant ids start at 2,000,000,000, as the other debug data does.
+    /// </summary>
+    static int tenant_id_counter = 2000000000;
+
+    protected override void Awake()
+    {
+        base.Awake();
+        tenants = new ListDict<int, LBSPoi>();
+    }
+
+    /// <summary>
+    /// The id of a random tenant, or def when there is none.
+    /// </summary>
+    public int GetRandomTenant(int def = 0)
+    {
+        if (tenants.Count == 0)
+        {
+            return def;
+        }
+        return tenants.List[Random.Range(0, tenants.Count)].tenant_Id;
+    }
+
+    /// <summary>
+    /// Puts the given places in; a place with a known tenant id replaces the old one.
+    /// </summary>
+    void AddTenants(List<LBSPoi> added)
+    {
+        var param = new TenantsDataChangedParam();
+        param.act = PoisDataChangAct.UpdateList;
+        param.old_removed = added.Select(p => tenants.Get(p.tenant_Id)).Where(p => null != p).ToList();
+        param.new_added = added;
+        added.ForEach(p =>
+        {
+            p.poi_id = MonoSingleton<LBSPois>.Instance.alloc_poi_id();
+            tenants.Add(p, p.tenant_Id);
+        });
+        TriggerDataChanged(param);
+    }
+
+    LBSPoi CreTestTenant(TenantType type, double longitude, double latitude, string name)
+    {
+        var poi = new LBSPoi() { test = true };
+        poi.cls_type = PoiClsType.Shop;
+        poi.Artype = type;
+        poi.uni_type = type == TenantType.Sight ? PoiUniType.Sight : type == TenantType.Public ? PoiUniType.Public : type == TenantType.CarPark ? PoiUniType.CarPark : PoiUniType.Store;
+        poi.tenant_Id = tenant_id_counter++;
+        poi.Name = name + poi.tenant_Id;
+        poi.Longitude = longitude;
+        poi.Latitude = latitude;
+        poi.IsAR = true;
+        poi.AddressInfo = "测试地址";
+        poi.psm_list_IconUrl = new List<string>();
+        poi.parking_nullcount = -1;
+        return poi;
+    }
+
+    /// <summary>
+    /// count fake places of random kinds within radius metres of the player.
+    /// </summary>
+    public void CreRandomTenant(int count, float radius)
+    {
+        var loc = MonoSingleton<AMapLocationHelperMono>.Instance.LatestLocation;
+        if (null == loc)
+            return;
+        UILog.Log($"在附近{radius}米内随机生成{count}个假商户");
+
+        // Metres per degree of latitude and of longitude here, as Boxes.CreRandomBox works them out.
+        double dz = AMapLocationHelper.CalcLatLngDistance(loc.latitude, loc.longitude, loc.latitude + 1, loc.longitude);
+        double dx = AMapLocationHelper.CalcLatLngDistance(loc.latitude, loc.longitude, loc.latitude, loc.longitude + 1);
+        AddTenants(Enumerable.Range(0, count).Select(idx =>
+        {
+            var v2 = Random.insideUnitCircle * radius;
+            return CreTestTenant((TenantType)Random.Range(0, 4), loc.longitude + v2.x / dx, loc.latitude + v2.y / dz, "假商户");
+        }).ToList());
+    }
+
+    /// <summary>
+    /// One fake place of each kind at the centre of the area with that index in
+    /// AMapLocationHelperMono.points.
+    /// </summary>
+    public void CrePreDefTenant(int area)
+    {
+        var points = MonoSingleton<AMapLocationHelperMono>.Instance.points;
+        if (area < 0 || area >= points.Count)
+            return;
+        var p = points[area];
+        AddTenants(new[] { TenantType.Normal, TenantType.Sight, TenantType.Public, TenantType.CarPark }
+            .Select(type => CreTestTenant(type, p.longitude_x, p.latitude_z, p.addr)).ToList());
+    }
+
+    /// <summary>
+    /// A fake public place and car park on each side of the player, radius metres away, as a map
+    /// search would find them.
+    /// </summary>
+    public void CreAMapPoi(int radius)
+    {
+        var loc = MonoSingleton<AMapLocationHelperMono>.Instance.LatestLocation;
+        if (null == loc)
+            return;
+        double dz = AMapLocationHelper.CalcLatLngDistance(loc.latitude, loc.longitude, loc.latitude + 1, loc.longitude);
+        double dx = AMapLocationHelper.CalcLatLngDistance(loc.latitude, loc.longitude, loc.latitude, loc.longitude + 1);
+        AddTenants(new List<LBSPoi>() {
+            CreTestTenant(TenantType.Public, loc.longitude + radius / dx, loc.latitude, "地图公共设施"),
+            CreTestTenant(TenantType.CarPark, loc.longitude - radius / dx, loc.latitude, "地图停车场"),
+            CreTestTenant(TenantType.Public, loc.longitude, loc.latitude + radius / dz, "地图公共设施"),
+            CreTestTenant(TenantType.CarPark, loc.longitude, loc.latitude - radius / dz, "地图停车场"),
+        });
+    }
+}
