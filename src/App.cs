@@ -79,6 +79,11 @@ public class App : MonoSingleton<App>
 
         yield return CheckVersion.Instance.CheckUpdateApp();
 
+        // A refused forced update closes the app: there is no login.
+        if (null != CheckVersion.Instance.data && CheckVersion.Instance.data.resultcode == 2)
+        {
+            yield break;
+        }
         MenuController.Instance.Login();
     }
 

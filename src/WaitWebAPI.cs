@@ -79,6 +79,10 @@ public class WaitWebAPI
                 try
                 {
                     rootjsd = JsonMapper.ToObject(www.downloadHandler.text);
+                    if (null == rootjsd || !rootjsd.IsObject)
+                    {
+                        throw new JsonException("no reply");
+                    }
                     code = rootjsd.GetInt("resultcode", 0);
                     msg = rootjsd.GetString("msg", string.Empty);
                     data = rootjsd.TryKey("data");

@@ -47,6 +47,13 @@ public partial class GameServer
         RegisterRoutes();
     }
 
+    /// <summary>While true, the server can't be reached: it stops listening.</summary>
+    public bool Down
+    {
+        get { return !listener.IsListening; }
+        set { if (value) listener.Stop(); else Start(); }
+    }
+
     /// <summary>Back to the seed, as at the start.</summary>
     public void Reset()
     {

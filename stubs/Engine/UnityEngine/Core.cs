@@ -11,8 +11,9 @@ namespace UnityEngine
     {
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static float frame_time, last_frame_time;
+        internal static float skipped;
         public static float timeScale = 1f;
-        public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
+        public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds + skipped; } }
         public static float time { get { return frame_time; } }
         public static float unscaledTime { get { return frame_time; } }
         public static float deltaTime { get; private set; } = 0.02f;

@@ -39,6 +39,12 @@ namespace UnityEngine
             RunUntil(() => Time.realtimeSinceStartup >= end, seconds + 1);
         }
 
+        /// <summary>Moves the clock on at once, as when the phone sleeps for that long.</summary>
+        public static void AdvanceClock(float seconds)
+        {
+            Time.skipped += seconds;
+        }
+
         /// <summary>The app gains or loses focus, as when the phone's user switches apps.</summary>
         public static void SetFocus(bool focus)
         {
