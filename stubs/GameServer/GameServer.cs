@@ -47,6 +47,9 @@ public partial class GameServer
         RegisterRoutes();
     }
 
+    /// <summary>How many times each path was asked for.</summary>
+    public readonly System.Collections.Concurrent.ConcurrentDictionary<string, int> Hits = new System.Collections.Concurrent.ConcurrentDictionary<string, int>();
+
     /// <summary>While true, the server can't be reached: it stops listening.</summary>
     public bool Down
     {
@@ -87,6 +90,7 @@ public partial class GameServer
         try
         {
             string path = ctx.Request.Url.AbsolutePath.TrimStart('/');
+            Hits.AddOrUpdate(path, 1, (k, n) => n + 1);
             if (path.StartsWith("pic/") && path.EndsWith(".png"))
             {
                 Reply(ctx, 200, "image/png", Png.Blank(path));
