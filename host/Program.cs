@@ -159,7 +159,7 @@ public static class Program
         Add<UILog_Debug>(root);
         Add<UIGameSetting>(root);
         Add<UIAnnouncement>(root);
-        Add<UIBag>(root);
+        Add<UIBag>(root, b => FitHeight(b.detail_intro.text));
         Add<UIBagItemDetail>(root);
         Add<UIBagItemSell>(root);
         Add<UIBagItemUse>(root);
@@ -186,6 +186,12 @@ public static class Program
         Add<ButtonClickSound>(root);
         Add<ImagePictureHolder>(root);
         Add<WebPicTest>(root, t => t.pics = new List<string> { Constants.api_server + "pic/test1_32x32.png", Constants.api_server + "pic/test2_48x24.png" });
+    }
+
+    /// <summary>The text grows to the height its content needs, as a ContentSizeFitter makes it.</summary>
+    static void FitHeight(Text text)
+    {
+        text.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
     }
 
     static Image NewImage(Transform parent)

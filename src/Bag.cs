@@ -25,8 +25,9 @@ public class BagItem
 
 	public static bool IsValidItemType(int t)
 	{
-		// Accepts types 2 through 7 inclusive. RunRefreshBag drops every other type.
-		return t == 2 || (2 <= t && t <= 7);
+		// Accepts types 2 through 6 inclusive, the types display_priority ranks. RunRefreshBag
+		// drops every other type.
+		return t == 2 || (2 <= t && t <= 6);
 	}
 
 	public bool CanNaV()

@@ -84,5 +84,8 @@ public class MenuController : MonoSingleton<MenuController>
     /// </summary>
     void LoadPlayerData()
     {
+        Bag.Instance.RefreshBag();
+        BagItemTypeGrouping.Instance.GetBagItemTypeGroupData(false);
+        BagFormula.Instance.RefreshBagItemFormula(false);
     }
 }

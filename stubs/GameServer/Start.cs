@@ -37,6 +37,7 @@ public partial class GameServer
         {
             account = Copy(Seed["new_account"]).AsObject();
             account["Id"] = NextId("account");
+            foreach (var item in Arr(account, "_start_items").ToList()) AddItem(account, (int)item["aboutid"], (int)item["count"]);
             account["UserName"] = "玩家" + account["Id"];
             Arr(Seed, "accounts").Add(account);
             logins[code] = (int)account["Id"];
@@ -56,11 +57,5 @@ public partial class GameServer
         return Arr(Seed, "accounts").Select(a => a.AsObject()).FirstOrDefault(a => (int)a["Id"] == id);
     }
 
-    /// <summary>What the game reads of an account: every field but the server's own (named "_...").</summary>
-    static JsonObject PlayerData(JsonObject account)
-    {
-        var o = new JsonObject();
-        foreach (var kv in account.Where(kv => !kv.Key.StartsWith("_"))) o[kv.Key] = Copy(kv.Value);
-        return o;
-    }
+    static JsonObject PlayerData(JsonObject account) { return Public(account); }
 }

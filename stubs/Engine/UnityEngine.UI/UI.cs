@@ -248,8 +248,15 @@ namespace UnityEngine.UI
     {
         public enum FitMode { Unconstrained, MinSize, PreferredSize }
         public FitMode horizontalFit, verticalFit;
-        public void SetLayoutHorizontal() { }
-        public void SetLayoutVertical() { }
+        // The layout pass: a text on this object is sized to what it needs.
+        void LateUpdate()
+        {
+            var text = GetComponent<Text>();
+            if (text == null) return;
+            var rt = (RectTransform)transform;
+            if (horizontalFit == FitMode.PreferredSize) rt.sizeDelta = new Vector2(text.preferredWidth, rt.sizeDelta.y);
+            if (verticalFit == FitMode.PreferredSize) rt.sizeDelta = new Vector2(rt.sizeDelta.x, text.preferredHeight);
+        }
     }
 
     public abstract class LayoutGroup : UIBehaviour
