@@ -67,8 +67,8 @@ public class HeadFrames : DataManager<HeadFrames, HeadFrameDataChangedParam>
 		{
 			if (api.code == 1000)
 			{
-				// datas is not cleared here; each successful reply is appended to what is already
-				// held.
+				// The reply replaces the list.
+				datas.Clear();
 				api.data.ForEach((childjsd) =>
 				{
 					var data = new HeadFrameData();

@@ -87,5 +87,8 @@ public class MenuController : MonoSingleton<MenuController>
         Bag.Instance.RefreshBag();
         BagItemTypeGrouping.Instance.GetBagItemTypeGroupData(false);
         BagFormula.Instance.RefreshBagItemFormula(false);
+        Exchange.Instance.RefreshExchangeData(false);
+        InviteCode.Instance.GetInviteCode(false);
+        MiniProg.Instance.GetMiniProgs(false);
     }
 }

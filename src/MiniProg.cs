@@ -87,8 +87,8 @@ public class MiniProg : DataManager<MiniProg, MiniProgDataChangedParam>
         {
             if (1000 == api.code)
             {
-                // Appends to datas without clearing it first, so the list holds whatever was there
-                // before plus this reply.
+                // The reply replaces the list.
+                datas.Clear();
                 api.data.ForEach(childjsd =>
                 {
                     var mpd = new MiniProgData();

@@ -31,18 +31,19 @@ public partial class GameServer
         string code = req.Str("code");
         if (code.Length == 0) return Fail(1001, "登录授权码为空");
         var logins = (Seed["logins"] ??= new JsonObject()).AsObject();
-        JsonObject account;
-        if (logins[code] is JsonNode id) account = Account((int)id);
-        else
-        {
-            account = Copy(Seed["new_account"]).AsObject();
-            account["Id"] = NextId("account");
-            foreach (var item in Arr(account, "_start_items").ToList()) AddItem(account, (int)item["aboutid"], (int)item["count"]);
-            account["UserName"] = "玩家" + account["Id"];
-            Arr(Seed, "accounts").Add(account);
-            logins[code] = (int)account["Id"];
-        }
-        return Ok(PlayerData(account));
+        return Ok(PlayerData(logins[code] is JsonNode id ? Account((int)id) : NewAccount(code)));
+    }
+
+    public JsonObject NewAccount(string code)
+    {
+        var account = Copy(Seed["new_account"]).AsObject();
+        account["Id"] = NextId("account");
+        account["UserName"] = "玩家" + account["Id"];
+        account["_invitation_code"] = "INV" + account["Id"];
+        foreach (var item in Arr(account, "_start_items").ToList()) AddItem(account, (int)item["aboutid"], (int)item["count"]);
+        Arr(Seed, "accounts").Add(account);
+        Seed["logins"][code] = (int)account["Id"];
+        return account;
     }
 
     [Route("api/getmemberdetails")]

@@ -16,6 +16,9 @@ public abstract class GameTest : IDisposable
 {
     protected static readonly GameServer Server = StartServer();
     protected readonly string DataDir;
+    /// <summary>What the game wrote to standard output during this test.</summary>
+    protected readonly StringWriter Output = new StringWriter();
+    readonly TextWriter stdout = Console.Out;
 
     static GameServer StartServer()
     {
@@ -37,6 +40,7 @@ public abstract class GameTest : IDisposable
         Directory.CreateDirectory(DataDir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
         EngineLoop.Reset();
+        Console.SetOut(Output);
         Program.LoadFirstScene();
     }
 
@@ -56,8 +60,16 @@ public abstract class GameTest : IDisposable
         WaitFor(() => App.IsRunLBS() && LBSGame.Instance != null);
     }
 
+    /// <summary>Waits until the data the game loads after login is in.</summary>
+    protected static void LoadPlayerData()
+    {
+        EnterLBS();
+        WaitFor(() => Bag.Instance.RefreshSuccessOnce && Exchange.Instance.RefreshSuccessOnce && InviteCode.Instance.GetInviteCodeSuccessOnce && MiniProg.Instance.GetMiniProgsSuccessOnce);
+    }
+
     public virtual void Dispose()
     {
+        Console.SetOut(stdout);
         Assert.Empty(EngineLoop.Exceptions);
         EngineLoop.Reset();
         try { Directory.Delete(DataDir, true); } catch (IOException) { }

@@ -28,12 +28,8 @@ public class StartTests : GameTest
     [Fact]
     public void TheStartGetsTheTokenChecksTheVersionLogsInAndWaitsInTheLBSGame()
     {
-        var output = new StringWriter();
-        TextWriter stdout = Console.Out;
-        Console.SetOut(output);
-        try { EnterLBS(); }
-        finally { Console.SetOut(stdout); }
-        string log = output.ToString();
+        EnterLBS();
+        string log = Output.ToString();
         int token = log.IndexOf("获取APIToken成功"), version = log.IndexOf("版本检查成功"), login = log.IndexOf("登录成功"), wait = log.IndexOf("LBSGame.Enter_WaitStart");
         Assert.True(token >= 0 && token < version && version < login && login < wait, log);
         Assert.Equal(Server.Account(Player.Instance.user_id)["UserName"].ToString(), Player.Instance.nick_name);
