@@ -54,13 +54,14 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        internal static void ProcessPending()
+        internal static void ProcessPending(bool load = true)
         {
             if (pending == null) return;
             string name = pending;
             var op = pending_op;
             pending = null;
             pending_op = null;
+            if (!load) return;
             Load(name);
             op?.Finish();
         }

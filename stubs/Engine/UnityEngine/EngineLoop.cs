@@ -57,6 +57,7 @@ namespace UnityEngine
         public static void Reset()
         {
             Runtime.DestroyAll();
+            SceneManagement.SceneManager.ProcessPending(false);
             PlayerPrefs.Reload();
             Exceptions.Clear();
             QuitRequested = false;
