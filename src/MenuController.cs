@@ -90,5 +90,6 @@ public class MenuController : MonoSingleton<MenuController>
         Exchange.Instance.RefreshExchangeData(false);
         InviteCode.Instance.GetInviteCode(false);
         MiniProg.Instance.GetMiniProgs(false);
+        HeadFrames.Instance.GetHeadFrames(false);
     }
 }

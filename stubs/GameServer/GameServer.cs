@@ -96,6 +96,11 @@ public partial class GameServer
                 Reply(ctx, 200, "image/png", Png.Blank(path));
                 return;
             }
+            if (uploads.TryGetValue(path, out byte[] uploaded))
+            {
+                Reply(ctx, 200, "image/png", uploaded);
+                return;
+            }
             if (!routes.TryGetValue(path, out var handler))
             {
                 Reply(ctx, 404, "text/plain", Encoding.UTF8.GetBytes("not found"));

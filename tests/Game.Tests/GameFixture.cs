@@ -60,11 +60,21 @@ public abstract class GameTest : IDisposable
         WaitFor(() => App.IsRunLBS() && LBSGame.Instance != null);
     }
 
+    /// <summary>The treasure-box tap that starts play, on a later run (no tutorial).</summary>
+    protected static void StartPlay()
+    {
+        LoadPlayerData();
+        TeachData.Instance.FirstTimeRunLBS = false;
+        LBSGame.Instance.StartGame();
+        Frames(2);
+    }
+
     /// <summary>Waits until the data the game loads after login is in.</summary>
     protected static void LoadPlayerData()
     {
         EnterLBS();
-        WaitFor(() => Bag.Instance.RefreshSuccessOnce && Exchange.Instance.RefreshSuccessOnce && InviteCode.Instance.GetInviteCodeSuccessOnce && MiniProg.Instance.GetMiniProgsSuccessOnce);
+        WaitFor(() => Bag.Instance.RefreshSuccessOnce && Exchange.Instance.RefreshSuccessOnce && InviteCode.Instance.GetInviteCodeSuccessOnce
+            && MiniProg.Instance.GetMiniProgsSuccessOnce && HeadFrames.Instance.GetHeadFramesSuccessOnce);
     }
 
     public virtual void Dispose()

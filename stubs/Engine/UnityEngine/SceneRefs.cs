@@ -44,7 +44,9 @@ namespace UnityEngine
             {
                 foreach (var f in GameFields(c.GetType()))
                 {
-                    if (!IsSerialized(f) || f.IsDefined(typeof(HideInInspector)) || f.GetValue(c) != null) continue;
+                    // An empty list is unset too: the scene's list replaces what the initializer made.
+                    object v = f.GetValue(c);
+                    if (!IsSerialized(f) || f.IsDefined(typeof(HideInInspector)) || (v != null && !(v is ICollection e && e.Count == 0))) continue;
                     Type ft = f.FieldType;
                     if (Fillable(ft)) f.SetValue(c, Make(ft, c, f.Name));
                     else if (ft.IsArray && Fillable(ft.GetElementType()))
