@@ -97,6 +97,7 @@ public static class Program
             {
                 a.clip = new AudioClip { name = a.name };
             }
+            s.def_loc_bg_music_source.loop = true;
         });
         Add<XMLYPlayer>(root);
         Add<AndroidPermissionHelper>(root);

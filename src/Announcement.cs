@@ -52,7 +52,7 @@ public class Announcement : DataManager<Announcement, AnnouncementDataChangedPar
 	}
 
 	/// <summary>
-	/// Each parsed entry is appended to datas. ReSet is what empties it.
+	/// A 1000 reply replaces datas with its entries.
 	/// </summary>
 	private IEnumerator RunGetAnnouncement(bool pop_error)
 	{
@@ -65,6 +65,7 @@ public class Announcement : DataManager<Announcement, AnnouncementDataChangedPar
 
         if (api.success) {
 			if (api.code == 1000) {
+				datas.Clear();
 				api.data.ForEach(childjsd => {
 					var ad = new AnnouncementData();
 					ad.id = childjsd["id"].AsInt();

@@ -91,5 +91,6 @@ public class MenuController : MonoSingleton<MenuController>
         InviteCode.Instance.GetInviteCode(false);
         MiniProg.Instance.GetMiniProgs(false);
         HeadFrames.Instance.GetHeadFrames(false);
+        Announcement.Instance.GetAnnouncement(false);
     }
 }

@@ -63,6 +63,7 @@ public class Sound : MonoSingleton<Sound>
 		{
 			//停web背景音乐
 			web_bg_music.Stop();
+			is_play_web_bg_music = false;
 
 			//播放本地背景音乐
 			this._PlayDefBgMusic();
@@ -73,6 +74,7 @@ public class Sound : MonoSingleton<Sound>
 			this._StopDefBgMusic();
 			//播放web背景音乐
 			web_bg_music.Play(music_url);
+			is_play_web_bg_music = true;
 		}
 	}
 
@@ -83,6 +85,7 @@ public class Sound : MonoSingleton<Sound>
 		this._StopDefBgMusic();
 		//停web背景音乐
 		web_bg_music.Stop();
+		is_play_web_bg_music = false;
 	}
 
 	private void _PlayDefBgMusic()

@@ -43,10 +43,12 @@ namespace UnityEngine
         public bool loop;
         public bool mute;
         public bool playOnAwake = true;
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = clip != null; }
-        public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
+        // A clip plays for its length, or on and on when it loops.
+        float started = float.NaN;
+        public bool isPlaying { get { return clip != null && !float.IsNaN(started) && (loop || Time.time - started < clip.length); } }
+        public void Play() { started = Time.time; }
+        public void Stop() { started = float.NaN; }
+        public void Pause() { started = float.NaN; }
         public void PlayOneShot(AudioClip c) { }
     }
 
