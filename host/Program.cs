@@ -102,9 +102,15 @@ public static class Program
         Add<XMLYPlayer>(root);
         Add<AndroidPermissionHelper>(root);
         Add<DeviceOrientationMonitor>(root);
+        // The editor simulates the location at the street where the server's boxes and shops are.
         Add<AMapLocationHelperMono>(root, a =>
         {
-            a.points = new List<AMapLocationHelperMono.AreaCenterPoint>();
+            a.points = new List<AMapLocationHelperMono.AreaCenterPoint>
+            {
+                new AMapLocationHelperMono.AreaCenterPoint { id = "street", addr = "示例商业街", latitude_z = 31.2304, longitude_x = 121.4737 },
+            };
+            a.editor_simulate = true;
+            a.editor_simulate_who = "street";
             a.androidkeys = new List<AMapLocationHelperMono.KeyData>();
             a.iOSkeys = new List<AMapLocationHelperMono.KeyData>();
             a.max_no_data_time = 10;
@@ -235,7 +241,29 @@ public static class Program
         var go = new GameObject(typeof(T).Name);
         go.SetActive(false);
         go.transform.SetParent(parent, false);
-        return go.AddComponent<T>();
+        T ui = go.AddComponent<T>();
+        if (ui is LBSPoiTenant t)
+        {
+            t.ARIcon = NewMask(go.transform);
+            t.SideIcons = Enumerable.Range(0, 2).Select(i => NewMask(go.transform)).ToList();
+            t.exIcons = Enumerable.Range(0, 3).Select(i => NewMask(go.transform)).ToList();
+            t.logo = NewMask(go.transform);
+            t.imageNums = Enumerable.Range(0, 4).Select(i => NewImage(go.transform)).ToList();
+            t.spriteNums = BlankSprites("num", 10);
+        }
+        if (ui is LBSPoiStall s)
+        {
+            s.arStallIcon = NewMask(go.transform);
+            s.exARStallIcons = Enumerable.Range(0, 3).Select(i => NewMask(go.transform)).ToList();
+        }
+        return ui;
+    }
+
+    static MaskImage NewMask(Transform parent)
+    {
+        var root = new GameObject("MaskImage");
+        root.transform.SetParent(parent, false);
+        return new MaskImage { root = root, pic = root.AddComponent<WebPic>() };
     }
 
     // ------------------------------------------------------------------ the AR scene

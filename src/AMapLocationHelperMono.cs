@@ -318,9 +318,24 @@ public partial class AMapLocationHelperMono : MonoSingleton<AMapLocationHelperMo
         StartSearchLiveWeather();
     }
 
+    /// <summary>
+    /// In the editor no SDK sends fixes: with editor_simulate they are made up every fix interval,
+    /// a few metres around the reference point editor_simulate_who (or one picked at random), and
+    /// come in as the SDK's do. The point is read for every fix, so moving it moves the player.
+    /// </summary>
     IEnumerator SimulateLocation()
     {
-        yield break;
+        if ( !editor_simulate || points.Count == 0 ) { yield break; }
+
+        AreaCenterPoint random_point = points[ UnityEngine.Random.Range( 0, points.Count ) ];
+        while ( is_locate )
+        {
+            AreaCenterPoint p = editor_simulate_random ? random_point : point_dic[ editor_simulate_who ];
+            Vector2 offset = UnityEngine.Random.insideUnitCircle * 2f;
+            onUpdateLocation( string.Format( System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5}",
+                p.latitude_z + offset.y / 111000.0, p.longitude_x + offset.x / ( 111000.0 * Math.Cos( p.latitude_z * Math.PI / 180 ) ), 10f, 0f, 0f, p.addr ) );
+            yield return new WaitForSeconds( AMapLocationHelper.android_interval / 1000f );
+        }
     }
 
     // 关闭定位功能

@@ -39,6 +39,7 @@ public static class Constants
     public static readonly string api_bindrecommenduserid = api_server + "api/bindrecommenduserid";
     public static readonly string api_getinviteprize = api_server + "api/getinviteprize";
     public static readonly string api_getminprograms = api_server + "api/getminprograms";
+    public static readonly string api_gettenants = api_server + "api/gettenants";
     public static readonly string api_getchestlist = api_server + "api/getchestlist";
     public static readonly string api_openbox_v2 = api_server + "api/openbox_v2";
     public static readonly string api_dailyboxprize = api_server + "api/dailyboxprize";

@@ -212,16 +212,16 @@ public class LBSPoiManager : MonoSingleton<LBSPoiManager>
     {
         var poi_param = param as PoisDataChangedParam;
 
-        // 没有移除数据
-        if (poi_param.old_removed.Count == 0)
+        // 没有变化
+        if (poi_param.old_removed.Count == 0 && poi_param.new_added.Count == 0)
             return;
 
         // 选中的兴趣点被移除了
         if (current_poi != null && LBSPois.Instance.GetPoi(current_poi.poi_id) == null)
             ClearSelectedPoi();
 
-        // 开启新对局, 将重新拉取LBS数据
-        if (poi_param.act == PoisDataChangAct.NewGame)
+        // 开启新对局或列表更新, 重新扫描以显示新增的兴趣点
+        if (poi_param.act == PoisDataChangAct.NewGame || poi_param.act == PoisDataChangAct.UpdateList)
         {
             ReSetDisplay(true);
         }

@@ -92,5 +92,8 @@ public class MenuController : MonoSingleton<MenuController>
         MiniProg.Instance.GetMiniProgs(false);
         HeadFrames.Instance.GetHeadFrames(false);
         Announcement.Instance.GetAnnouncement(false);
+        Tenants.Instance.GetTenants(false);
+        Boxes.Instance.GetBoxes(false);
+        DailyBoxPrize.Instance.GetDailyBoxPrize(false);
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -19,6 +20,86 @@ public class Tenants : DataManager<Tenants, TenantsDataChangedParam>
     {
         base.Awake();
         tenants = new ListDict<int, LBSPoi>();
+    }
+
+    public bool GetTenantsSuccessOnce { get; private set; }
+
+    /// <summary>
+    /// Loads the places the server knows. A known tenant id keeps its object (and its poi_id);
+    /// the debug places stay.
+    /// </summary>
+    public Coroutine GetTenants(bool pop_error)
+    {
+        return StartCoroutine(RunGetTenants(pop_error));
+    }
+
+    IEnumerator RunGetTenants(bool pop_error)
+    {
+        var api = new WaitWebAPI("GetTenants", Constants.api_gettenants);
+        api.AddFieldTimeStamp();
+        api.AddFieldSign();
+        yield return api.Start();
+
+        if (!api.success || 1000 != api.code)
+        {
+            UILog.Log("获取商户数据出错", api.error, api.msg, api.code);
+            if (pop_error)
+                App.PopOK("获取商户数据出错：" + (api.success ? api.msg : api.error));
+            yield break;
+        }
+
+        var reply = new List<LBSPoi>();
+        api.data.ForEach(jsd =>
+        {
+            var poi = tenants.Get(jsd["tenant_Id"].AsInt()) ?? new LBSPoi();
+            poi.cls_type = PoiClsType.Shop;
+            poi.tenant_Id = jsd["tenant_Id"].AsInt();
+            poi.Artype = (TenantType)jsd["Artype"].AsInt();
+            poi.uni_type = UniTypeOf(poi.Artype);
+            poi.Name = jsd["Name"].AsString();
+            poi.Longitude = jsd["Longitude"].AsDouble();
+            poi.Latitude = jsd["Latitude"].AsDouble();
+            poi.IsAR = jsd.GetInt("IsAR", 1) == 1;
+            poi.Floor = jsd.GetInt("Floor", 0);
+            poi.AddressInfo = jsd.GetString("AddressInfo", string.Empty);
+            poi.ARIconUrl = jsd.GetString("ARIconUrl", string.Empty);
+            poi.LogoUrl = jsd.GetString("LogoUrl", string.Empty);
+            poi.IconUrl_up = jsd.GetString("IconUrl_up", string.Empty);
+            poi.IconUrl_lower = jsd.GetString("IconUrl_lower", string.Empty);
+            poi.psm_businessType = jsd.GetInt("psm_businessType", 0);
+            poi.psm_list_IconUrl = jsd.TryChildStr2Array("psm_list_IconUrl", new LitJson.JsonData()).AsArray().Select(u => u.AsString()).ToList();
+            poi.HasActivity = jsd.GetInt("HasActivity", 0) == 1;
+            poi.HasCoupon = jsd.GetInt("HasCoupon", 0) == 1;
+            poi.CanPayment = jsd.GetInt("CanPayment", 0) == 1;
+            poi.HasPaymentDiscount = jsd.GetInt("HasPaymentDiscount", 0) == 1;
+            poi.WX_Appid = jsd.GetString("WX_Appid", string.Empty);
+            poi.WX_Path = jsd.GetString("WX_Path", string.Empty);
+            poi.Ali_appid = jsd.GetString("Ali_appid", string.Empty);
+            poi.Ali_Path = jsd.GetString("Ali_Path", string.Empty);
+            poi.parking_price = jsd.GetDouble("parking_price", 0);
+            poi.parking_nullcount = jsd.GetInt("parking_nullcount", -1);
+            poi.pl_alllot = jsd.GetInt("pl_alllot", 0);
+            reply.Add(poi);
+        });
+
+        var param = new TenantsDataChangedParam();
+        param.act = PoisDataChangAct.UpdateList;
+        param.old_removed = tenants.List.Where(p => !p.test && !reply.Contains(p)).ToList();
+        param.new_added = reply.Where(p => null == tenants.Get(p.tenant_Id)).ToList();
+        param.old_removed.ForEach(p => tenants.Remove(p.tenant_Id));
+        param.new_added.ForEach(p =>
+        {
+            p.poi_id = MonoSingleton<LBSPois>.Instance.alloc_poi_id();
+            tenants.Add(p, p.tenant_Id);
+        });
+        UILog.Log("获取商户数据成功", reply.Count);
+        GetTenantsSuccessOnce = true;
+        TriggerDataChanged(param);
+    }
+
+    static PoiUniType UniTypeOf(TenantType type)
+    {
+        return type == TenantType.Sight ? PoiUniType.Sight : type == TenantType.Public ? PoiUniType.Public : type == TenantType.CarPark ? PoiUniType.CarPark : PoiUniType.Store;
     }
 
     /// <summary>
@@ -55,7 +136,7 @@ public class Tenants : DataManager<Tenants, TenantsDataChangedParam>
         var poi = new LBSPoi() { test = true };
         poi.cls_type = PoiClsType.Shop;
         poi.Artype = type;
-        poi.uni_type = type == TenantType.Sight ? PoiUniType.Sight : type == TenantType.Public ? PoiUniType.Public : type == TenantType.CarPark ? PoiUniType.CarPark : PoiUniType.Store;
+        poi.uni_type = UniTypeOf(type);
         poi.tenant_Id = tenant_id_counter++;
         poi.Name = name + poi.tenant_Id;
         poi.Longitude = longitude;

@@ -234,10 +234,11 @@ public class BagTests : GameTest
     [Fact]
     public void ATicketsStoreThatIsNotOnTheMapIsNotFound()
     {
+        Def(101)["p_storeid"] = 599;
         OpenBag();
         Select("咖啡店满30减10券");
         UIBag.Instance.OnNavButtonClicked();
-        Assert.Equal("抱歉，找不到目标(501)", App.Instance.tip_text.text);
+        Assert.Equal("抱歉，找不到目标(599)", App.Instance.tip_text.text);
         Assert.True(UIBag.Instance.gameObject.activeSelf);
     }
 }

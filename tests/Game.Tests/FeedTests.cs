@@ -17,8 +17,7 @@ public class FeedTests : GameTest
 
         page.input.text = "找不到宝箱";
         page.OnSendBTClicked();
-        WaitFor(() => FeedBack.Instance.datas.Count == 2);
-        Assert.Equal("", page.input.text);
+        WaitFor(() => FeedBack.Instance.datas.Count == 2 && page.input.text == "");
         Assert.Equal(new[] { page.client_items[0].gameObject, page.server_items[0].gameObject }, page.items);
         Assert.Equal(new[] { 0, 1 }, page.items.Select(i => i.transform.GetSiblingIndex()));
 

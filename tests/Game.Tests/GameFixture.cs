@@ -40,6 +40,8 @@ public abstract class GameTest : IDisposable
         Directory.CreateDirectory(DataDir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
         EngineLoop.Reset();
+        // Simulated fixes come every 0.2 s instead of 2 s, so walking tests don't wait long.
+        AMapLocationHelper.android_interval = 200;
         Console.SetOut(Output);
         Program.LoadFirstScene();
     }
@@ -69,12 +71,25 @@ public abstract class GameTest : IDisposable
         Frames(2);
     }
 
+    /// <summary>
+    /// Walks the simulated player to that many metres north and east of the street's centre and
+    /// waits for a fix there.
+    /// </summary>
+    protected static void MoveTo(double north, double east)
+    {
+        var p = AMapLocationHelperMono.Instance.point_dic["street"];
+        p.latitude_z = 31.2304 + north / 111000.0;
+        p.longitude_x = 121.4737 + east / (111000.0 * Math.Cos(31.2304 * Math.PI / 180));
+        WaitFor(() => AMapLocationHelperMono.Instance.LatestLocation != null
+            && AMapLocationHelper.CalcLatLngDistance(p.latitude_z, p.longitude_x, AMapLocationHelperMono.Instance.LatestLocation.latitude, AMapLocationHelperMono.Instance.LatestLocation.longitude) < 5);
+    }
+
     /// <summary>Waits until the data the game loads after login is in.</summary>
     protected static void LoadPlayerData()
     {
         EnterLBS();
         WaitFor(() => Bag.Instance.RefreshSuccessOnce && Exchange.Instance.RefreshSuccessOnce && InviteCode.Instance.GetInviteCodeSuccessOnce
-            && MiniProg.Instance.GetMiniProgsSuccessOnce && HeadFrames.Instance.GetHeadFramesSuccessOnce);
+            && MiniProg.Instance.GetMiniProgsSuccessOnce && HeadFrames.Instance.GetHeadFramesSuccessOnce && Tenants.Instance.GetTenantsSuccessOnce);
     }
 
     public virtual void Dispose()
