@@ -176,12 +176,23 @@ public static class Program
         Add<UIPlayerFeedBack>(root);
         Add<UIMission>(root, m => m.items[0].tags = new Image[] { NewImage(m.items[0].transform), NewImage(m.items[0].transform), NewImage(m.items[0].transform) });
         Add<UIMissionChapter>(root);
-        Add<UIEventTrigger>(root);
-        Add<UIEventStory>(root);
-        Add<UIEventActivity>(root);
-        Add<UIEventDiceThrow>(root);
-        Add<UIEventFingerGuess>(root);
-        Add<UIEventGuessSize>(root);
+        Add<UIEventTrigger>(root, t => t.timeout = 3);
+        Add<UIEventStory>(root, s =>
+        {
+            s.timeout = 20;
+            s.prize.speed = 60;
+            s.opt_bts = Enumerable.Range(0, 4).Select(i => new GameObject("opt_bt").AddComponent<Button>()).ToList();
+            s.opt_txts = s.opt_bts.Select(b => { b.transform.SetParent(s.choce.transform, false); return b.gameObject.AddComponent<Text>(); }).ToList();
+            // The scene wires the media ends to the card's helpers, and the time slider to the card's player.
+            s.video_helper.easy_movie.OnPlayEnd.AddListener(s.video_helper.OnVideoPlayEnd);
+            s.video_helper.slider.media_player = s.video_helper.easy_movie.media_player;
+            s.video_helper.full_screen_container.gameObject.SetActive(false);
+            s.audio_helper.xmla.OnPlayEnd.AddListener(s.audio_helper.OnAudioPlayEnd);
+        });
+        Add<UIEventActivity>(root, a => a.timeout = 15);
+        Add<UIEventDiceThrow>(root, d => d.timeout = 15);
+        Add<UIEventFingerGuess>(root, f => f.timeout = 15);
+        Add<UIEventGuessSize>(root, g => g.timeout = 15);
         Add<UIScreenShot>(root);
         Add<UIScreenShotShare>(root);
         Add<UIVideoTest>(root);

@@ -414,9 +414,11 @@ public class Events : DataManager<Events, EventDataChangedParam>
         StopCoroutine(cor_check_loop);
         cor_check_loop = null;
 
-        // Both loops are stopped together, matching how they were started.
+        // Both loops are stopped together, matching how they were started. An event being shown is
+        // dropped with them, so a restarted loop is not held up by it.
         StopCoroutine(cor_trigger_loop);
         cor_trigger_loop = null;
+        current_new_event = null;
     }
 
     public void DebugTriggerNewEvent(EventKind kind)
@@ -679,6 +681,13 @@ public class Events : DataManager<Events, EventDataChangedParam>
             UILog.Log("事件超时未完成", e.id, EventData.EventTypeName(e.ae_type), e.ae_name);
             WaitPopOk pop = new WaitPopOk("很遗憾，你超时了！");
             yield return pop;
+            yield break;
+        }
+        // A closed event sends nothing to the server either. Its result becomes Interrupt.
+        if (e.interrupted)
+        {
+            e.event_result = EventResultType.Interrupt;
+            UILog.Log("事件中断未完成", e.id, EventData.EventTypeName(e.ae_type), e.ae_name);
             yield break;
         }
         //进行事件并处理网络错误

@@ -95,5 +95,7 @@ public class MenuController : MonoSingleton<MenuController>
         Tenants.Instance.GetTenants(false);
         Boxes.Instance.GetBoxes(false);
         DailyBoxPrize.Instance.GetDailyBoxPrize(false);
+        Events.Instance.GetEventInterval(false);
+        Events.Instance.UpdateEventList(false);
     }
 }

@@ -115,7 +115,7 @@ public class UIEventVideoHelper : MonoBehaviour
         if (full_screen)
         {
             play_control_bar.anchoredPosition = Vector2.up * 40;
-            this.exit_full_screen_bt.gameObject.SetActive(false);
+            this.exit_full_screen_bt.gameObject.SetActive(true);
             this.full_screen_container.gameObject.SetActive(true);
             this.easy_movie.video_container.SetParent(full_screen_container, false);
             this.easy_movie.video_container.sizeDelta = Vector2.zero;

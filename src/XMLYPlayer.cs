@@ -45,8 +45,9 @@ public class XMLYPlayer : MonoSingleton<XMLYPlayer>
         MonoSingleton<NativeApp>.Instance.onXMLAEvent += OnXMLAEvent;
     }
 
-    private void Destroy()
+    protected override void OnDestroy()
     {
+        base.OnDestroy();
         if (null != MonoSingleton<NativeApp>.Instance)
         {
             MonoSingleton<NativeApp>.Instance.onXMLAEvent -= OnXMLAEvent;

@@ -61,6 +61,7 @@ public partial class GameServer
     public void Reset()
     {
         lock (state_lock) Seed = JsonNode.Parse(seed_text).AsObject();
+        Hits.Clear();
     }
 
     public void Start()

@@ -71,6 +71,16 @@ public abstract class GameTest : IDisposable
         Frames(2);
     }
 
+    /// <summary>Lets that much time pass, 5 s at a time, with frames between (fixes keep coming).</summary>
+    protected static void PassTime(float seconds)
+    {
+        for (float t = 0; t < seconds; t += 5)
+        {
+            EngineLoop.AdvanceClock(System.Math.Min(5, seconds - t));
+            Frames(3);
+        }
+    }
+
     /// <summary>
     /// Walks the simulated player to that many metres north and east of the street's centre and
     /// waits for a fix there.

@@ -103,9 +103,10 @@ namespace UnityEngine
             ActivateTree(go, now);
         }
 
-        static void ActivateTree(GameObject go, bool now)
+        // The object whose activeSelf changed, then its children that follow it.
+        static void ActivateTree(GameObject go, bool now, bool root = true)
         {
-            if (!go.activeSelf || go.destroyed) return;
+            if (go.destroyed || (!root && !go.activeSelf)) return;
             if (now != go.activeInHierarchy) return;
             foreach (var c in go.components.ToList())
             {
@@ -113,7 +114,7 @@ namespace UnityEngine
                 if (now) Activate(b);
                 else { Deactivate(b); if (b is MonoBehaviour mb) StopAllCoroutines(mb); }
             }
-            foreach (var t in go.transform.children.ToList()) ActivateTree(t.gameObject, now);
+            foreach (var t in go.transform.children.ToList()) ActivateTree(t.gameObject, now, false);
         }
 
         // ---------------------------------------------------------------- destroy

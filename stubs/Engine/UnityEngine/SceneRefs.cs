@@ -48,7 +48,8 @@ namespace UnityEngine
                     object v = f.GetValue(c);
                     if (!IsSerialized(f) || f.IsDefined(typeof(HideInInspector)) || (v != null && !(v is ICollection e && e.Count == 0))) continue;
                     Type ft = f.FieldType;
-                    if (Fillable(ft)) f.SetValue(c, Make(ft, c, f.Name));
+                    if (typeof(UnityEventBase).IsAssignableFrom(ft) && !ft.IsAbstract) f.SetValue(c, Activator.CreateInstance(ft, true));
+                    else if (Fillable(ft)) f.SetValue(c, Make(ft, c, f.Name));
                     else if (ft.IsArray && Fillable(ft.GetElementType()))
                     {
                         var a = Array.CreateInstance(ft.GetElementType(), 1);
