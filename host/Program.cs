@@ -174,7 +174,12 @@ public static class Program
         Add<UIExchange>(root);
         Add<UIPlayerSetting>(root);
         Add<UIPlayerFeedBack>(root);
-        Add<UIMission>(root, m => m.items[0].tags = new Image[] { NewImage(m.items[0].transform), NewImage(m.items[0].transform), NewImage(m.items[0].transform) });
+        Add<UIMission>(root, m =>
+        {
+            m.items[0].tags = new Image[] { NewImage(m.items[0].transform), NewImage(m.items[0].transform), NewImage(m.items[0].transform) };
+            m.items[0].intro_txt_layout.minHeight = 40;
+            FitHeight(m.items[0].intro_txt_auto_height);
+        });
         Add<UIMissionChapter>(root);
         Add<UIEventTrigger>(root, t => t.timeout = 3);
         Add<UIEventStory>(root, s =>

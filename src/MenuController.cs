@@ -97,5 +97,6 @@ public class MenuController : MonoSingleton<MenuController>
         DailyBoxPrize.Instance.GetDailyBoxPrize(false);
         Events.Instance.GetEventInterval(false);
         Events.Instance.UpdateEventList(false);
+        Tasks.Instance.UpdateTaskList(false);
     }
 }

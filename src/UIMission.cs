@@ -28,9 +28,23 @@ public class UIMission : MonoSingleton<UIMission>
         base.OnDestroy();
     }
 
+    /// <summary>
+    /// One task's change redraws its own row in place, so a row keeps its task while it is in
+    /// use (a start waiting for the server); a new list is laid out again in display order.
+    /// </summary>
     void OnTasksDataChanged(TaskDataChangedParam param)
     {
-        if (this.gameObject.activeSelf)
+        if (!this.gameObject.activeSelf)
+        {
+            return;
+        }
+        UIMissionItem row = param.ev == TaskDataChangedEv.UpdateOne ? items.Find(r => r.gameObject.activeSelf && r.task_id == param.task_id) : null;
+        Task t = Tasks.Instance.GetTask(param.task_id);
+        if (null != row && null != t)
+        {
+            row.Show(t);
+        }
+        else
         {
             Refresh();
         }

@@ -43,12 +43,7 @@ public partial class GameServer
         return Ok(new JsonArray(met.Select(d => (JsonNode)EventFor(a, d)).ToArray()));
     }
 
-    /// <summary>
-    /// The server's side of an event's game: _sys in the seed fixes it, else it is thrown. Choice
-    /// compares the answer with _right ("-1": no wrong answer); the dice, rock-paper-scissors and
-    /// big-or-small games are won against the system's throw; an activity is done at its place.
-    /// The prizes are given only to a winner.
-    /// </summary>
+    /// <summary>Judges the player's answer; the prizes are given only to a winner.</summary>
     [Route("api/finishevent_v2")]
     JsonObject FinishEvent(Request req)
     {
@@ -57,38 +52,8 @@ public partial class GameServer
         if (a == null || def == null) return Fail(1024, "事件不存在");
         var mine = (a["_events"] ??= new JsonObject()).AsObject();
         if (((int?)mine[def["id"].ToString()] ?? 0) == 1) return Fail(1025, "你已完成该事件");
-        int[] sys = def["_sys"] is JsonArray fixedSys ? fixedSys.Select(n => (int)n).ToArray() : new[] { dice.Next(1, 7), dice.Next(1, 7), dice.Next(1, 7) };
-        string answer = req.Str("answer");
-        int you = answer.Length > 0 ? int.Parse(answer) : -1;
-        var options = new JsonObject { ["aeq_option1"] = "", ["aeq_option2"] = "", ["aeq_option3"] = "" };
-        bool win;
-        switch ((int)def["ae_type"])
-        {
-            case 0:
-                var target = Arr(Seed, "tenants").First(t => (int)t["tenant_Id"] == (int)def["question"][0]["aeq_sid"]);
-                if (Distance((double)target["Latitude"], (double)target["Longitude"], req.Num("latitude"), req.Num("longitude")) > (int)def["ae_distance"] + req.Num("accuracy"))
-                    return Fail(1026, "你还没有到达活动地点");
-                win = true;
-                break;
-            case 2:
-                options["aeq_option1"] = (sys[0] % 3).ToString();
-                win = (you + 1) % 3 == sys[0] % 3;
-                break;
-            case 3:
-                options["aeq_option1"] = sys[0].ToString();
-                options["aeq_option2"] = sys[1].ToString();
-                options["aeq_option3"] = sys[2].ToString();
-                win = (sys.Take(3).Sum() > 9 ? 1 : 0) == you;
-                break;
-            case 4:
-                options["aeq_option1"] = sys[0].ToString();
-                win = you > sys[0];
-                break;
-            default:
-                options["aeq_option1"] = def["_right"].ToString();
-                win = def["_right"].ToString() == "-1" || def["_right"].ToString() == answer;
-                break;
-        }
+        var (options, win) = Judge(def, req.Str("answer"), req);
+        if (options == null) return Fail(1026, "你还没有到达活动地点");
         mine[def["id"].ToString()] = 1;
         var prizes = new JsonArray();
         if (win)
@@ -99,5 +64,39 @@ public partial class GameServer
         var reply = Ok(options);
         reply["model"] = prizes;
         return reply;
+    }
+
+    /// <summary>
+    /// The server's side of an event's game: _sys in the seed fixes it, else it is thrown. Choice
+    /// compares the answer with _right ("-1": no wrong answer); the dice, rock-paper-scissors and
+    /// big-or-small games are won against the system's throw; an activity is done at its place
+    /// (no options when the player is not there).
+    /// </summary>
+    (JsonObject options, bool win) Judge(JsonObject def, string answer, Request at = null)
+    {
+        int[] sys = def["_sys"] is JsonArray fixedSys ? fixedSys.Select(n => (int)n).ToArray() : new[] { dice.Next(1, 7), dice.Next(1, 7), dice.Next(1, 7) };
+        int you = answer.Length > 0 ? int.Parse(answer) : -1;
+        var options = new JsonObject { ["aeq_option1"] = "", ["aeq_option2"] = "", ["aeq_option3"] = "" };
+        switch ((int)def["ae_type"])
+        {
+            case 0:
+                var target = Arr(Seed, "tenants").First(t => (int)t["tenant_Id"] == (int)def["question"][0]["aeq_sid"]);
+                bool there = Distance((double)target["Latitude"], (double)target["Longitude"], at.Num("latitude"), at.Num("longitude")) <= (int)def["ae_distance"] + at.Num("accuracy");
+                return (there ? options : null, there);
+            case 2:
+                options["aeq_option1"] = (sys[0] % 3).ToString();
+                return (options, (you + 1) % 3 == sys[0] % 3);
+            case 3:
+                options["aeq_option1"] = sys[0].ToString();
+                options["aeq_option2"] = sys[1].ToString();
+                options["aeq_option3"] = sys[2].ToString();
+                return (options, (sys.Take(3).Sum() > 9 ? 1 : 0) == you);
+            case 4:
+                options["aeq_option1"] = sys[0].ToString();
+                return (options, you > sys[0]);
+            default:
+                options["aeq_option1"] = def["_right"].ToString();
+                return (options, def["_right"].ToString() == "-1" || def["_right"].ToString() == answer);
+        }
     }
 }

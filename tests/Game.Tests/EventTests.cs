@@ -16,14 +16,6 @@ public class EventTests : GameTest
         return e;
     }
 
-    /// <summary>Plays and closes the announcements that pop when play starts (they block events).</summary>
-    static void Play()
-    {
-        StartPlay();
-        while (UIAnnouncement.Instance.gameObject.activeSelf) UIAnnouncement.Instance.OnCloseBTClicked();
-        WaitFor(() => AMapLocationHelperMono.Instance.LocWorkState == LocationWorkState.EverythingOK && Events.Instance.GetEventIntervalSuccessOnce);
-    }
-
     static int Hits(string call) { return Server.Hits.TryGetValue("api/" + call, out int n) ? n : 0; }
 
     /// <summary>Starts play and lets the check interval pass so the server is asked.</summary>

@@ -71,6 +71,14 @@ public abstract class GameTest : IDisposable
         Frames(2);
     }
 
+    /// <summary>Plays and closes the announcements that pop when play starts (they block events).</summary>
+    protected static void Play()
+    {
+        StartPlay();
+        while (UIAnnouncement.Instance.gameObject.activeSelf) UIAnnouncement.Instance.OnCloseBTClicked();
+        WaitFor(() => AMapLocationHelperMono.Instance.LocWorkState == LocationWorkState.EverythingOK && Events.Instance.GetEventIntervalSuccessOnce);
+    }
+
     /// <summary>Lets that much time pass, 5 s at a time, with frames between (fixes keep coming).</summary>
     protected static void PassTime(float seconds)
     {
