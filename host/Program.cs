@@ -74,7 +74,7 @@ public static class Program
         UnityEngine.Object.DontDestroyOnLoad(root);
 
         // Everything logs through UILog, so it wakes first.
-        Add<UILog>(root);
+        Add<UILog>(root, l => l.search_input.onValueChanged.AddListener(l.OnFilterInputFieldValueChanged));
         Add<EventSystem>(root);
         Add<NativeApp>(root);
         Add<NativeAppIOS>(root);
@@ -200,7 +200,13 @@ public static class Program
         Add<UIEventGuessSize>(root, g => g.timeout = 15);
         Add<UIScreenShot>(root);
         Add<UIScreenShotShare>(root);
-        Add<UIVideoTest>(root);
+        Add<UIVideoTest>(root, v =>
+        {
+            v.mpc.m_strFileName = Constants.api_server + "video/test.mp4";
+            v.audio_stream_base = v.audio_stream;
+            v.toggle_url1.text = Constants.api_server + "audio/test1.mp3";
+            v.toggle_url2.text = Constants.api_server + "audio/test2.mp3";
+        });
         Add<UIPlayerSettingFrameList>(root);
         Add<UIPlayerSettingIconList>(root);
         Add<UIDownloadSlider>(root);

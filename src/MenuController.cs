@@ -98,5 +98,6 @@ public class MenuController : MonoSingleton<MenuController>
         Events.Instance.GetEventInterval(false);
         Events.Instance.UpdateEventList(false);
         Tasks.Instance.UpdateTaskList(false);
+        PhotoFrame.Instance.GetPhotoFrame(false);
     }
 }

@@ -97,6 +97,7 @@ public class PhotoFrame : DataManager<PhotoFrame, PhotoFrameDataChangedParam>
             {
                 // Only id and a_pic are stored. Sprites are built later by CreateSprite once the
                 // texture is cached.
+                datas.Clear();
                 api.data.ForEach(childjsd =>
                 {
                     var ad = new PhotoFrameData();
@@ -105,8 +106,6 @@ public class PhotoFrame : DataManager<PhotoFrame, PhotoFrameDataChangedParam>
                     datas.Add(ad);
                 });
 
-                // Both counts are logged because datas is appended to and may already hold earlier
-                // entries.
                 UILog.Log("获取拍照相框数据成功", api.data.Count, datas.Count);
 
                 GetPhotoFrameSuccessOnce = true;

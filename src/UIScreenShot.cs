@@ -136,6 +136,8 @@ public class UIScreenShot : MonoSingleton<UIScreenShot>
         content.SetActive(false);
         //----------------------------------------------------------
         yield return new WaitForSeconds(0.1f);
+        // The screen can be read only once the frame is drawn.
+        yield return new WaitForEndOfFrame();
         //----------------------------------------------------------
         // 截图并保存到相册
         ScreenShot.Instance.TakeScreenAndSaveAlbum();

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: feedback chat, announcements, the message feed and gift codes.
+// Stand-in for the game's server: feedback chat, announcements, advertisements (the photo frames), the message feed and gift codes.
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -35,6 +35,13 @@ public partial class GameServer
     JsonObject GetAnnouncement(Request req)
     {
         return Ok(Copy(Seed["announcements"]));
+    }
+
+    /// <summary>The advertisements shown at one place of the game (loc), such as the photo frames.</summary>
+    [Route("api/getadvertisement")]
+    JsonObject GetAdvertisement(Request req)
+    {
+        return Ok(new JsonArray(Arr(Seed, "advertisements").Where(a => (string)a["loc"] == req.Str("loc")).Select(Copy).ToArray()));
     }
 
     /// <summary>The feed's messages after maxid, newest first.</summary>

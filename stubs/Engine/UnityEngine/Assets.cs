@@ -49,9 +49,15 @@ namespace UnityEngine
             rgba = new byte[width * height * 4];
             for (int i = 0, j = 0; j + 2 < data.Length && i < rgba.Length; i += 4, j += 3) { rgba[i] = data[j]; rgba[i + 1] = data[j + 1]; rgba[i + 2] = data[j + 2]; rgba[i + 3] = 255; }
         }
-        // There is no renderer: the screen read back is blank (black, opaque).
+        // There is no renderer: the screen read back is blank (black, opaque). As in Unity, the
+        // screen can be read only when the frame is drawn (WaitForEndOfFrame).
         public void ReadPixels(Rect source, int destX, int destY)
         {
+            if (!Runtime.EndOfFrame)
+            {
+                Debug.LogError("ReadPixels was called to read pixels from system frame buffer, while not inside drawing frame.");
+                return;
+            }
             for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)
                 {

@@ -12,6 +12,8 @@ namespace UnityEngine
         internal const string DontDestroyScene = "DontDestroyOnLoad";
         internal static string ActiveSceneName = "";
         internal static bool InFrame;
+        /// <summary>While the coroutines waiting for the end of the frame run: the frame is drawn.</summary>
+        internal static bool EndOfFrame;
 
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<Behaviour> behaviours = new List<Behaviour>();
@@ -193,7 +195,8 @@ namespace UnityEngine
                     if (b.started && b.isActiveAndEnabled && !b.destroyed) Message(b, "LateUpdate");
                 foreach (var b in behaviours.ToList())
                     if (b.started && b.isActiveAndEnabled && !b.destroyed) Message(b, "OnGUI");
-                StepCoroutines(true);
+                EndOfFrame = true;
+                try { StepCoroutines(true); } finally { EndOfFrame = false; }
                 ProcessDestroyQueue();
             }
             finally { InFrame = false; }
