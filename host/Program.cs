@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
@@ -30,10 +31,23 @@ public static class Program
     /// <summary>Registers the scenes and loads the first one (the tests start the game here).</summary>
     public static void LoadFirstScene()
     {
+        InstallStreamingAssets();
         SceneManager.Register(AppController.MenuScene, BuildMenuScene);
         SceneManager.Register(AppController.LBSScene, BuildLBSScene);
         SceneManager.Register(AppController.ARScene, BuildARScene);
         SceneManager.LoadScene(AppController.MenuScene);
+    }
+
+    /// <summary>The files the game ships (src/StreamingAssets) go where streamingAssetsPath points, as an install puts them.</summary>
+    static void InstallStreamingAssets()
+    {
+        string from = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+        foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            string to = Path.Combine(Application.streamingAssetsPath, Path.GetRelativePath(from, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(file, to, true);
+        }
     }
 
     /// <summary>

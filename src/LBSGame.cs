@@ -157,7 +157,13 @@ public class LBSGame : MonoBehaviour
     //释放游戏资源
     void Exit_Play(bool firsttime, int fromState, int toState)
     {
-        // Undoes the POI, box, message, task and event loops that Enter_Play started.
+        // Undoes what Enter_Play started: location and the camera, the step counter, the POI,
+        // box, message, task, event and security loops.
+        StopAllCoroutines();
+        AMapLocationHelperMono.Instance.StopLocation();
+        EasyARManager.Instance.camDevice.StopCapture();
+        StepCounter.Instance.StopStepCounter();
+        Security.Instance.StopSecurityCheckLoop();
         LBSPoiManager.Instance.StopPlay();
         Boxes.Instance.StopUpdateBoxesLoop();
         Message.Instance.StopUpdateMessageLoop();
@@ -180,9 +186,11 @@ public class LBSGame : MonoBehaviour
     }
 
     //入口 Launcher 
+    // Works from every state but Over (settings and the guest prompt are open while the game
+    // waits for its start too); what the state started ends on the way to Over.
     public void OnReturnToLogin()
     {
-        if (s.Current == State.Play)
+        if (s.Current != State.Over)
         {
             s.ChangeState(State.Over);
             AppController.Instance.PushEvent(AppEvent.ReturnMenu4ReLogin);

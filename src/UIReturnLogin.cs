@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Return-to-login confirmation. Yes hands off to the game, while no and close only hide the
-/// prompt.
+/// Return-to-login confirmation. Every button hides the prompt; yes also hands off to the game.
 /// </summary>
 public class UIReturnLogin : MonoSingleton<UIReturnLogin>
 {
@@ -23,6 +22,7 @@ public class UIReturnLogin : MonoSingleton<UIReturnLogin>
     {
         // Unlike the settings page's return button, this path clears no phone or Apple login
         // record.
+        this.gameObject.SetActive(false);
         LBSGame.Instance.OnReturnToLogin();
     }
 

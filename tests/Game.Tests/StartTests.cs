@@ -185,6 +185,13 @@ public class StartTests : GameTest
         // Without show_tips the check is silent.
         Assert.True(Player.Instance.CheckGuest());
         Assert.False(UIReturnLogin.Instance.gameObject.activeSelf);
+        // Yes, while the game still waits for its start, logs in again.
+        Player.Instance.CheckGuest(true);
+        UIReturnLogin.Instance.onYesButtonClick();
+        Assert.False(UIReturnLogin.Instance.gameObject.activeSelf);
+        WaitFor(() => App.IsRunMenu());
+        EnterLBS();
+        Assert.Equal(PlayerType.WeiXin, Player.Instance.PlayerType);
     }
 
     [Fact]
