@@ -5,8 +5,6 @@ namespace AndroidRuntimePermissions
 
     public static class AndroidRuntimePermissions
     {
-        public static Permission CheckPermission(string permission) { return Permission.Granted; }
-        public static Permission RequestPermission(string permission) { return Permission.Granted; }
         public static Permission[] RequestPermissions(params string[] permissions)
         {
             var r = new Permission[permissions.Length];

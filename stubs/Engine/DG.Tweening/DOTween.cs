@@ -17,7 +17,6 @@ namespace DG.Tweening
         internal UnityEngine.Object target;
         public TweenCallback onComplete;
         public bool IsActive() { return !killed; }
-        public void Kill(bool complete = false) { if (complete && !killed) Finish(); killed = true; }
         internal void Finish()
         {
             setter(1f);
@@ -61,13 +60,6 @@ namespace DG.Tweening
             }
         }
 
-        public static int KillAll(bool complete = false)
-        {
-            int n = tweens.Count;
-            foreach (var t in tweens.ToArray()) t.Kill(complete);
-            tweens.Clear();
-            return n;
-        }
     }
 
     public static class ShortcutExtensions
@@ -87,6 +79,5 @@ namespace DG.Tweening
     public static class TweenSettingsExtensions
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
-        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
     }
 }

@@ -18,18 +18,14 @@ namespace UnityEngine.EventSystems
     public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
-        public GameObject selectedObject { get; set; }
     }
 
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public GameObject rawPointerPress { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject pointerEnter { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public int clickCount { get; set; } = 1;
     }
 
     public interface IEventSystemHandler { }

@@ -19,19 +19,6 @@ namespace UnityEngine.Networking
         public void Dispose() { }
     }
     public class DownloadHandlerBuffer : DownloadHandler { }
-    public class DownloadHandlerTexture : DownloadHandler
-    {
-        Texture2D tex;
-        public Texture2D texture
-        {
-            get
-            {
-                if (tex == null && bytes != null) { tex = new Texture2D(2, 2); tex.LoadImage(bytes); }
-                return tex;
-            }
-        }
-        public static Texture2D GetContent(UnityWebRequest www) { return ((DownloadHandlerTexture)www.downloadHandler).texture; }
-    }
     public class UploadHandler : IDisposable
     {
         internal byte[] payload;
@@ -62,9 +49,6 @@ namespace UnityEngine.Networking
         public bool isHttpError { get; private set; }
         public Result result { get; private set; }
         public bool isDone { get; private set; }
-        public float downloadProgress { get { return isDone ? 1 : 0; } }
-        public float uploadProgress { get { return isDone ? 1 : 0; } }
-        public ulong downloadedBytes { get { return (ulong)(downloadHandler?.data?.Length ?? 0); } }
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         Dictionary<string, string> response_headers = new Dictionary<string, string>();
 
@@ -90,9 +74,6 @@ namespace UnityEngine.Networking
             return r;
         }
         public void SetRequestHeader(string name, string value) { headers[name] = value; }
-        public string GetRequestHeader(string name) { return headers.TryGetValue(name, out var v) ? v : null; }
-        public string GetResponseHeader(string name) { return response_headers.TryGetValue(name, out var v) ? v : null; }
-        public void Abort() { }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -158,11 +139,6 @@ namespace UnityEngine.Networking
         public void Dispose() { }
     }
 
-    public static class UnityWebRequestTexture
-    {
-        public static UnityWebRequest GetTexture(string uri) { return new UnityWebRequest(uri, "GET", new DownloadHandlerTexture(), null); }
-        public static UnityWebRequest GetTexture(string uri, bool nonReadable) { return GetTexture(uri); }
-    }
 }
 
 namespace UnityEngine

@@ -13,9 +13,7 @@ namespace UnityEngine.SceneManagement
         readonly string scene_name;
         internal Scene(string name) { scene_name = name; }
         public string name { get { return scene_name; } }
-        public bool isLoaded { get { return scene_name != null && scene_name == SceneManager.GetActiveScene().scene_name; } }
         public bool IsValid() { return !string.IsNullOrEmpty(scene_name); }
-        public int buildIndex { get { return SceneManager.IndexOf(scene_name); } }
     }
 
     public static class SceneManager
@@ -35,7 +33,6 @@ namespace UnityEngine.SceneManagement
         }
 
         internal static int IndexOf(string name) { return scenes.FindIndex(s => s.Key == name); }
-        public static int sceneCountInBuildSettings { get { return scenes.Count; } }
         public static Scene GetActiveScene() { return new Scene(Runtime.ActiveSceneName); }
 
         public static void LoadScene(int index) { LoadScene(scenes[index].Key); }
@@ -44,14 +41,6 @@ namespace UnityEngine.SceneManagement
             if (IndexOf(name) < 0) throw new ArgumentException("Scene '" + name + "' is not in the build");
             // As in Unity, a load asked for during a frame happens at the start of the next one.
             if (Runtime.InFrame) pending = name; else Load(name);
-        }
-        public static AsyncOperation LoadSceneAsync(string name)
-        {
-            pending_op = new AsyncOperation();
-            var op = pending_op;
-            LoadScene(name);
-            if (!Runtime.InFrame) op.Finish();
-            return op;
         }
 
         internal static void ProcessPending(bool load = true)

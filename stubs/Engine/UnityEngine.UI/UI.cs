@@ -9,28 +9,19 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
         public Material material;
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
         public virtual void SetNativeSize() { }
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { color.a = alpha; }
     }
-    public class MaskableGraphic : Graphic { public bool maskable = true; }
-
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
+    public class MaskableGraphic : Graphic { }
 
     public class Text : MaskableGraphic
     {
         public string text = "";
         public int fontSize = 14;
         public Font font;
-        public bool supportRichText = true;
         public float lineSpacing = 1;
         public TextAnchor alignment;
-        public HorizontalWrapMode horizontalOverflow;
-        public VerticalWrapMode verticalOverflow;
-        public bool resizeTextForBestFit;
 
         string Plain { get { return System.Text.RegularExpressions.Regex.Replace(text ?? "", "<[^>]+>", ""); } }
         // No font renderer: a line is fontSize high and a character about fontSize wide.
@@ -59,14 +50,11 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
         public Sprite sprite;
         public Sprite overrideSprite;
         public Type type;
-        public FillMethod fillMethod;
         public float fillAmount = 1;
         public bool preserveAspect;
-        public bool fillCenter = true;
         public override void SetNativeSize()
         {
             var s = overrideSprite ?? sprite;
@@ -77,14 +65,10 @@ namespace UnityEngine.UI
     public class RawImage : MaskableGraphic
     {
         public Texture texture;
-        public Rect uvRect = new Rect(0, 0, 1, 1);
     }
 
     [Serializable]
-    public struct SpriteState
-    {
-        public Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite;
-    }
+    public struct SpriteState { }
 
     public class Selectable : UIBehaviour
     {
@@ -95,7 +79,6 @@ namespace UnityEngine.UI
         public SpriteState spriteState;
         public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
         public virtual void Select() { if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject); }
-        public bool IsInteractable() { return interactable; }
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -123,18 +106,15 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-        public void SetIsOnWithoutNotify(bool value) { m_IsOn = value; }
     }
 
     public class ToggleGroup : UIBehaviour
     {
-        public bool allowSwitchOff;
         readonly List<Toggle> toggles = new List<Toggle>();
         internal void NotifyToggleOn(Toggle t)
         {
             foreach (var o in FindObjectsOfType<Toggle>()) if (o.group == this && o != t) o.isOn = false;
         }
-        public void SetAllTogglesOff() { foreach (var o in FindObjectsOfType<Toggle>()) if (o.group == this) o.isOn = false; }
     }
 
     public class Slider : Selectable
@@ -156,8 +136,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(v);
             }
         }
-        public float normalizedValue { get { return maxValue == minValue ? 0 : (value - minValue) / (maxValue - minValue); } set { this.value = minValue + (maxValue - minValue) * value; } }
-        public void SetValueWithoutNotify(float v) { m_Value = Mathf.Clamp(v, minValue, maxValue); }
     }
 
     public class InputField : Selectable
@@ -166,10 +144,8 @@ namespace UnityEngine.UI
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
         public Text textComponent;
         public Graphic placeholder;
-        public int characterLimit;
         public ContentType contentType;
         public TouchScreenKeyboardType keyboardType;
         public bool isFocused { get; private set; }
@@ -188,8 +164,6 @@ namespace UnityEngine.UI
             }
         }
         public override void Select() { base.Select(); isFocused = true; }
-        public void ActivateInputField() { isFocused = true; }
-        public void DeactivateInputField() { isFocused = false; }
     }
 
     public class Dropdown : Selectable
@@ -219,29 +193,21 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(v);
             }
         }
-        public void ClearOptions() { options.Clear(); m_Value = 0; }
         public void AddOptions(List<string> o) { foreach (var s in o) options.Add(new OptionData(s)); RefreshShownValue(); }
         public void AddOptions(List<OptionData> o) { options.AddRange(o); RefreshShownValue(); }
         public void RefreshShownValue() { if (captionText && options.Count > 0) captionText.text = options[Mathf.Clamp(m_Value, 0, options.Count - 1)].text; }
     }
 
-    public class Scrollbar : Selectable { public float value; public float size; }
-
     public class ScrollRect : UIBehaviour
     {
         public RectTransform content;
-        public RectTransform viewport;
         public bool horizontal = true, vertical = true;
         public float verticalNormalizedPosition = 1;
-        public float horizontalNormalizedPosition;
-        public Vector2 normalizedPosition { get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); } set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; } }
-        public void StopMovement() { }
     }
 
     public class LayoutElement : UIBehaviour
     {
-        public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1, flexibleWidth = -1, flexibleHeight = -1;
-        public bool ignoreLayout;
+        public float minHeight = -1, preferredWidth = -1, preferredHeight = -1;
     }
 
     public class ContentSizeFitter : UIBehaviour
@@ -262,41 +228,19 @@ namespace UnityEngine.UI
     public abstract class LayoutGroup : UIBehaviour
     {
         public RectOffset padding = new RectOffset();
-        public TextAnchor childAlignment;
     }
-    public class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-        public float spacing;
-        public bool childForceExpandWidth = true, childForceExpandHeight = true, childControlWidth, childControlHeight;
-    }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
         public Vector2 cellSize = new Vector2(100, 100);
         public Vector2 spacing;
-        public Constraint constraint;
-        public int constraintCount = 2;
     }
 
     public class AspectRatioFitter : UIBehaviour
     {
-        public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
-        public AspectMode aspectMode;
         public float aspectRatio = 1;
     }
 
     public class RectMask2D : UIBehaviour { }
-    public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
-    public class CanvasScaler : UIBehaviour { }
-    public class GraphicRaycaster : UIBehaviour { }
-
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
-    }
 }
 
 namespace UnityEngine
@@ -311,14 +255,6 @@ namespace UnityEngine
         public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
         public int horizontal { get { return left + right; } }
         public int vertical { get { return top + bottom; } }
-    }
-
-    public class Canvas : Behaviour
-    {
-        public int sortingOrder;
-        public bool overrideSorting;
-        public float scaleFactor = 1;
-        public static void ForceUpdateCanvases() { }
     }
 
     public sealed class CanvasGroup : Behaviour

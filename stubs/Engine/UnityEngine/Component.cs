@@ -62,7 +62,6 @@ namespace UnityEngine
         public void StopCoroutine(string methodName) { Runtime.StopCoroutine(this, methodName); }
         public void StopAllCoroutines() { Runtime.StopAllCoroutines(this); }
         public void Invoke(string methodName, float time) { Runtime.ScheduleInvoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Runtime.ScheduleInvoke(this, methodName, time, repeatRate); }
         public void CancelInvoke() { Runtime.CancelInvoke(this, null); }
         public void CancelInvoke(string methodName) { Runtime.CancelInvoke(this, methodName); }
         public bool IsInvoking(string methodName) { return Runtime.IsInvoking(this, methodName); }

@@ -15,12 +15,7 @@ namespace UnityEngine
         public static float timeScale = 1f;
         public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds + skipped; } }
         public static float time { get { return frame_time; } }
-        public static float unscaledTime { get { return frame_time; } }
         public static float deltaTime { get; private set; } = 0.02f;
-        public static float unscaledDeltaTime { get { return deltaTime; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float fixedDeltaTime = 0.02f;
-        public static float timeSinceLevelLoad { get { return frame_time; } }
         public static int frameCount { get; private set; }
 
         internal static void Advance()
@@ -36,16 +31,12 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
         public static void Log(object message) { Write(LogType.Log, message); }
         public static void Log(object message, Object context) { Write(LogType.Log, message); }
-        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
         public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
-        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
         public static void LogError(object message) { Write(LogType.Error, message); }
         public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
         public static void LogException(Exception e)
         {
             EngineLoop.Exceptions.Add(e);
@@ -99,9 +90,6 @@ namespace UnityEngine
         {
             return Values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
         }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save()
         {
             Directory.CreateDirectory(Application.persistentDataPath);
@@ -117,7 +105,6 @@ namespace UnityEngine
         LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17,
     }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum SystemLanguage { Chinese = 6, English = 10, ChineseSimplified = 40, Unknown = 42 }
 
     public static class Application
     {
@@ -128,16 +115,11 @@ namespace UnityEngine
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxEditor; } }
         public static bool isEditor { get { return true; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return false; } }
         public static bool isFocused { get; internal set; } = true;
         public static string identifier { get { return Environment.GetEnvironmentVariable("GAME_APP_IDENTIFIER") ?? "com.example.game"; } }
         public static string version { get { return "1.0.0"; } }
-        public static string productName { get { return "Game"; } }
-        public static string companyName { get { return "Game"; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.ChineseSimplified; } }
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
         public static int targetFrameRate { get; set; } = 30;
-        public static bool runInBackground { get; set; }
 
         public static string DataDir
         {
@@ -150,7 +132,6 @@ namespace UnityEngine
             }
         }
         public static string persistentDataPath { get { return DataDir; } }
-        public static string temporaryCachePath { get { return Path.Combine(DataDir, "Cache"); } }
         public static string streamingAssetsPath { get { return Path.Combine(DataDir, "StreamingAssets"); } }
         public static string dataPath { get { return Path.Combine(DataDir, "Data"); } }
         public static void Quit() { EngineLoop.QuitRequested = true; }
@@ -162,12 +143,9 @@ namespace UnityEngine
         public static int width { get; set; } = 720;
         public static int height { get; set; } = 1280;
         public static float dpi { get { return 320f; } }
-        public static bool fullScreen { get; set; } = true;
-        public static int sleepTimeout { get; set; }
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
     }
     public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     public enum BatteryStatus { Unknown, Charging, Discharging, NotCharging, Full }
     public enum DeviceType { Unknown, Handheld, Console, Desktop }
@@ -210,16 +188,9 @@ namespace UnityEngine
         // Keys and mouse buttons the host or a test presses for the next frame.
         public static readonly HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
         public static readonly HashSet<int> MouseButtonsDown = new HashSet<int>();
-        public static Vector3 mousePosition;
         public static bool GetKeyDown(KeyCode key) { return KeysDown.Contains(key); }
-        public static bool GetKey(KeyCode key) { return KeysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
         public static bool GetMouseButtonDown(int button) { return MouseButtonsDown.Contains(button); }
-        public static bool GetMouseButton(int button) { return MouseButtonsDown.Contains(button); }
-        public static bool GetMouseButtonUp(int button) { return false; }
-        public static int touchCount { get { return 0; } }
         public static readonly Gyroscope gyro = new Gyroscope();
-        public static bool anyKeyDown { get { return KeysDown.Count > 0; } }
     }
 
     // The device's gyroscope: its attitude is what the host or a test sets (the phone lying flat by default).
@@ -232,7 +203,6 @@ namespace UnityEngine
     public class TouchScreenKeyboard
     {
         public static bool visible { get { return false; } }
-        public static bool isSupported { get { return false; } }
     }
     public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
 

@@ -27,7 +27,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -73,8 +72,6 @@ namespace UnityEngine
         internal volatile bool is_done;
         public bool isDone { get { return is_done; } }
         public float progress { get { return is_done ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Finish() { is_done = true; completed?.Invoke(this); }
     }

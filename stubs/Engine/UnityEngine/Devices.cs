@@ -7,7 +7,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f, farClipPlane = 1000f;
         public Color backgroundColor = Color.black;
         float? fixed_aspect;
         public float aspect { get { return fixed_aspect ?? (float)Screen.width / Screen.height; } set { fixed_aspect = value; } }
@@ -41,15 +40,12 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f;
         public bool loop;
-        public bool mute;
-        public bool playOnAwake = true;
         // A clip plays for its length, or on and on when it loops.
         float started = float.NaN;
         public bool isPlaying { get { return clip != null && !float.IsNaN(started) && (loop || Time.time - started < clip.length); } }
         public void Play() { started = Time.time; }
         public void Stop() { started = float.NaN; }
         public void Pause() { started = float.NaN; }
-        public void PlayOneShot(AudioClip c) { }
     }
 
     public class AnimationState
@@ -78,7 +74,7 @@ namespace UnityEngine
     public class AnimationClip : Object { }
 
     // ------------------------------------------------------------------ IMGUI: nothing is drawn, buttons are never pressed.
-    public class GUIStyleState { public Texture2D background; public Color textColor; }
+    public class GUIStyleState { public Texture2D background; }
     public class GUIStyle
     {
         public GUIStyleState normal = new GUIStyleState(), hover = new GUIStyleState(), active = new GUIStyleState(), focused = new GUIStyleState();

@@ -45,14 +45,6 @@ namespace UnityEngine
             Time.skipped += seconds;
         }
 
-        /// <summary>The app gains or loses focus, as when the phone's user switches apps.</summary>
-        public static void SetFocus(bool focus)
-        {
-            Application.isFocused = focus;
-            Runtime.Broadcast("OnApplicationFocus", focus);
-            Runtime.Broadcast("OnApplicationPause", !focus);
-        }
-
         /// <summary>Ends every object and forgets the scenes: a fresh start for the next run.</summary>
         public static void Reset()
         {

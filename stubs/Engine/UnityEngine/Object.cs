@@ -14,8 +14,6 @@ namespace UnityEngine
 
         public virtual string name { get { return obj_name; } set { obj_name = value; } }
 
-        public int GetInstanceID() { return instance_id; }
-
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
 
         public static bool operator ==(Object a, Object b)
@@ -36,7 +34,6 @@ namespace UnityEngine
             if (IsNull(obj)) return;
             Runtime.ScheduleDestroy(obj, t);
         }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Runtime.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
