@@ -174,4 +174,24 @@ public static class MyExtensions
         }
         return null;
     }
+
+    /// <summary>
+    /// A screen's list of rows, element 0 the template: clones it until there are count rows,
+    /// shows the first count (show gets the row and its index) and hides the rest.
+    /// </summary>
+    public static void ShowRows<T>(this List<T> rows, int count, Action<T, int> show) where T : UnityEngine.Component
+    {
+        for (int i = rows.Count; i < count; i++)
+        {
+            rows.Add(UnityEngine.Object.Instantiate(rows[0], rows[0].transform.parent, false));
+        }
+        for (int i = 0; i < rows.Count; i++)
+        {
+            rows[i].gameObject.SetActive(i < count);
+            if (i < count)
+            {
+                show(rows[i], i);
+            }
+        }
+    }
 }

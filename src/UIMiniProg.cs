@@ -35,17 +35,6 @@ public class UIMiniProg : MonoSingleton<UIMiniProg>
     public void Init()
     {
         var datas = MiniProg.Instance.datas;
-        for (int i = items.Count; i < datas.Count; i++)
-        {
-            items.Add(Instantiate(items[0], items[0].transform.parent, false));
-        }
-        for (int i = 0; i < items.Count; i++)
-        {
-            items[i].gameObject.SetActive(i < datas.Count);
-            if (i < datas.Count)
-            {
-                items[i].Show(datas[i]);
-            }
-        }
+        items.ShowRows(datas.Count, (row, i) => row.Show(datas[i]));
     }
 }

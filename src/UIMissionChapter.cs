@@ -31,18 +31,7 @@ public class UIMissionChapter : MonoSingleton<UIMissionChapter>
         this.gameObject.SetActive(true);
         task_name.text = t.at_name;
         SubTask cur = t.GetCurSubTask();
-        for (int i = items.Count; i < t.subtask.Count; i++)
-        {
-            items.Add(Instantiate(items[0], items[0].transform.parent, false));
-        }
-        for (int i = 0; i < items.Count; i++)
-        {
-            items[i].gameObject.SetActive(i < t.subtask.Count);
-            if (i < t.subtask.Count)
-            {
-                items[i].Show(t.subtask[i], t.subtask[i] == cur);
-            }
-        }
+        items.ShowRows(t.subtask.Count, (row, i) => row.Show(t.subtask[i], t.subtask[i] == cur));
         LBSPoi place = t.state == TaskState.OnTheWay ? t.GetCurTargetPoi() : null;
         cur_place.text = null == place ? string.Empty : place.Name;
         nav_button.gameObject.SetActive(null != place);

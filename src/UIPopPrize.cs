@@ -30,18 +30,7 @@ public class UIPopPrize : MonoSingleton<UIPopPrize>
         title.text = msg;
         on_close = close_callback;
         int count = null == prizes ? 0 : prizes.Count;
-        for (int i = items.Count; i < count; i++)
-        {
-            items.Add(Instantiate(items[0], items[0].transform.parent, false));
-        }
-        for (int i = 0; i < items.Count; i++)
-        {
-            items[i].gameObject.SetActive(i < count);
-            if (i < count)
-            {
-                items[i].Show(prizes[i]);
-            }
-        }
+        items.ShowRows(count, (row, i) => row.Show(prizes[i]));
         this.gameObject.SetActive(true);
     }
 

@@ -16,18 +16,7 @@ public class UIScreenShotFrameList : MonoBehaviour
     public void InitList()
     {
         var datas = PhotoFrame.Instance.datas;
-        for (int i = items.Count; i < datas.Count; i++)
-        {
-            items.Add(Instantiate(items[0], items[0].transform.parent, false));
-        }
-        for (int i = 0; i < items.Count; i++)
-        {
-            items[i].gameObject.SetActive(i < datas.Count);
-            if (i < datas.Count)
-            {
-                items[i].Show(i, datas[i].a_pic);
-            }
-        }
+        items.ShowRows(datas.Count, (row, i) => row.Show(i, datas[i].a_pic));
         ClearSelect();
         this.gameObject.SetActive(true);
     }
