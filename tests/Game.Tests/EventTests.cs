@@ -16,8 +16,6 @@ public class EventTests : GameTest
         return e;
     }
 
-    static int Hits(string call) { return Server.Hits.TryGetValue("api/" + call, out int n) ? n : 0; }
-
     /// <summary>Starts play and lets the check interval pass so the server is asked.</summary>
     static void CheckOnce()
     {

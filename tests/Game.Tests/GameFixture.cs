@@ -79,6 +79,9 @@ public abstract class GameTest : IDisposable
         WaitFor(() => AMapLocationHelperMono.Instance.LocWorkState == LocationWorkState.EverythingOK && Events.Instance.GetEventIntervalSuccessOnce);
     }
 
+    /// <summary>How often the game has made that server call in this test.</summary>
+    protected static int Hits(string call) { return Server.Hits.TryGetValue("api/" + call, out int n) ? n : 0; }
+
     /// <summary>Lets that much time pass, 5 s at a time, with frames between (fixes keep coming).</summary>
     protected static void PassTime(float seconds)
     {

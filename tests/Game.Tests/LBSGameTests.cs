@@ -3,8 +3,6 @@ using Xunit;
 
 public class LBSGameTests : GameTest
 {
-    static int Hits(string call) { return Server.Hits.TryGetValue("api/" + call, out int n) ? n : 0; }
-
     [Fact]
     public void AFirstRunGoesThroughTheTutorialIntoPlay()
     {
