@@ -132,11 +132,6 @@ public static class Program
         Add<ScreenShot>(root);
         Add<UIAnimationMgr>(root);
         Add<UIDebug>(root);
-        Add<UIDiceAnimator>(root, d =>
-        {
-            d.anim_spr = BlankSprites("dice_anim", 6);
-            d.result_spr = BlankSprites("dice", 6);
-        });
 
         // The data managers.
         Add<GameSetting>(root);
@@ -169,8 +164,7 @@ public static class Program
         Add<App>(root);
         Add<AppController>(root);
 
-        // The screens and popups.
-        Add<UIStore>(root);
+        // The popups, the privacy page, the debug console and its tools, which the start and the menu use too.
         Add<UIPop>(root);
         Add<UIPopPrize>(root);
         Add<UIPopText>(root);
@@ -178,42 +172,6 @@ public static class Program
         Add<UIPopCopy>(root);
         Add<UIPopPrivacy>(root);
         Add<UILog_Debug>(root);
-        Add<UIGameSetting>(root);
-        Add<UIAnnouncement>(root);
-        Add<UIBag>(root, b => FitHeight(b.detail_intro.text));
-        Add<UIBagItemDetail>(root);
-        Add<UIBagItemSell>(root);
-        Add<UIBagItemUse>(root);
-        Add<UIBagItemCombin>(root);
-        Add<UIExchange>(root);
-        Add<UIPlayerSetting>(root);
-        Add<UIPlayerFeedBack>(root);
-        Add<UIMission>(root, m =>
-        {
-            m.items[0].tags = new Image[] { NewImage(m.items[0].transform), NewImage(m.items[0].transform), NewImage(m.items[0].transform) };
-            m.items[0].intro_txt_layout.minHeight = 40;
-            FitHeight(m.items[0].intro_txt_auto_height);
-        });
-        Add<UIMissionChapter>(root);
-        Add<UIEventTrigger>(root, t => t.timeout = 3);
-        Add<UIEventStory>(root, s =>
-        {
-            s.timeout = 20;
-            s.prize.speed = 60;
-            s.opt_bts = Enumerable.Range(0, 4).Select(i => new GameObject("opt_bt").AddComponent<Button>()).ToList();
-            s.opt_txts = s.opt_bts.Select(b => { b.transform.SetParent(s.choce.transform, false); return b.gameObject.AddComponent<Text>(); }).ToList();
-            // The scene wires the media ends to the card's helpers, and the time slider to the card's player.
-            s.video_helper.easy_movie.OnPlayEnd.AddListener(s.video_helper.OnVideoPlayEnd);
-            s.video_helper.slider.media_player = s.video_helper.easy_movie.media_player;
-            s.video_helper.full_screen_container.gameObject.SetActive(false);
-            s.audio_helper.xmla.OnPlayEnd.AddListener(s.audio_helper.OnAudioPlayEnd);
-        });
-        Add<UIEventActivity>(root, a => a.timeout = 15);
-        Add<UIEventDiceThrow>(root, d => d.timeout = 15);
-        Add<UIEventFingerGuess>(root, f => f.timeout = 15);
-        Add<UIEventGuessSize>(root, g => g.timeout = 15);
-        Add<UIScreenShot>(root);
-        Add<UIScreenShotShare>(root);
         Add<UIVideoTest>(root, v =>
         {
             v.mpc.m_strFileName = Constants.api_server + "video/test.mp4";
@@ -221,8 +179,6 @@ public static class Program
             v.toggle_url1.text = Constants.api_server + "audio/test1.mp3";
             v.toggle_url2.text = Constants.api_server + "audio/test2.mp3";
         });
-        Add<UIPlayerSettingFrameList>(root);
-        Add<UIPlayerSettingIconList>(root);
         Add<UIDownloadSlider>(root);
         Add<UIUpdateLoadTarget>(root);
         Add<InputFieldBugSolver>(root);
@@ -269,6 +225,51 @@ public static class Program
         Add<UIMiniProg>(null);
         Add<UIReturnLogin>(null);
         Add<MelnoNexDebug>(null);
+        // The screens that only the LBS game opens.
+        Add<UIDiceAnimator>(null, d =>
+        {
+            d.anim_spr = BlankSprites("dice_anim", 6);
+            d.result_spr = BlankSprites("dice", 6);
+        });
+        Add<UIStore>(null);
+        Add<UIGameSetting>(null);
+        Add<UIAnnouncement>(null);
+        Add<UIBag>(null, b => FitHeight(b.detail_intro.text));
+        Add<UIBagItemDetail>(null);
+        Add<UIBagItemSell>(null);
+        Add<UIBagItemUse>(null);
+        Add<UIBagItemCombin>(null);
+        Add<UIExchange>(null);
+        Add<UIPlayerSetting>(null);
+        Add<UIPlayerFeedBack>(null);
+        Add<UIMission>(null, m =>
+        {
+            m.items[0].tags = new Image[] { NewImage(m.items[0].transform), NewImage(m.items[0].transform), NewImage(m.items[0].transform) };
+            m.items[0].intro_txt_layout.minHeight = 40;
+            FitHeight(m.items[0].intro_txt_auto_height);
+        });
+        Add<UIMissionChapter>(null);
+        Add<UIEventTrigger>(null, t => t.timeout = 3);
+        Add<UIEventStory>(null, s =>
+        {
+            s.timeout = 20;
+            s.prize.speed = 60;
+            s.opt_bts = Enumerable.Range(0, 4).Select(i => new GameObject("opt_bt").AddComponent<Button>()).ToList();
+            s.opt_txts = s.opt_bts.Select(b => { b.transform.SetParent(s.choce.transform, false); return b.gameObject.AddComponent<Text>(); }).ToList();
+            // The scene wires the media ends to the card's helpers, and the time slider to the card's player.
+            s.video_helper.easy_movie.OnPlayEnd.AddListener(s.video_helper.OnVideoPlayEnd);
+            s.video_helper.slider.media_player = s.video_helper.easy_movie.media_player;
+            s.video_helper.full_screen_container.gameObject.SetActive(false);
+            s.audio_helper.xmla.OnPlayEnd.AddListener(s.audio_helper.OnAudioPlayEnd);
+        });
+        Add<UIEventActivity>(null, a => a.timeout = 15);
+        Add<UIEventDiceThrow>(null, d => d.timeout = 15);
+        Add<UIEventFingerGuess>(null, f => f.timeout = 15);
+        Add<UIEventGuessSize>(null, g => g.timeout = 15);
+        Add<UIScreenShot>(null);
+        Add<UIScreenShotShare>(null);
+        Add<UIPlayerSettingFrameList>(null);
+        Add<UIPlayerSettingIconList>(null);
         Add<LBSGame>(null);
     }
 

@@ -54,7 +54,14 @@ public class AppController : MonoSingleton<AppController>
 
     IEnumerator RunReturnMenu4ReLogin()
     {
+        // What the game holds of the last player goes, so the next account starts clean.
         Player.Instance.ReSet();
+        Bag.Instance.ReSet();
+        InviteCode.Instance.ReSet();
+        Events.Instance.ReSet();
+        Tasks.Instance.ReSet();
+        FeedBack.Instance.ReSet();
+        PlayerHeadIcon.Instance.data = new PlayerHeadIconData();
         SceneManager.LoadScene(MenuScene);
         // The menu scene is built at the start of the next frame.
         yield return null;

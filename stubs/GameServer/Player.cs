@@ -46,7 +46,7 @@ public partial class GameServer
         return Ok();
     }
 
-    /// <summary>Keeps the PNG (sent in base64) and answers its address on this server.</summary>
+    /// <summary>Keeps the PNG (sent in base64) as the account's icon and answers its address on this server.</summary>
     [Route("api/uploadheadicon")]
     JsonObject UploadHeadIcon(Request req)
     {
@@ -58,7 +58,7 @@ public partial class GameServer
         if (png.Length < 8 || png[1] != 'P' || png[2] != 'N' || png[3] != 'G') return Fail(1015, "图片数据错误");
         string path = "upload/avatar_" + a["Id"] + "_" + NextId("upload") + ".png";
         uploads[path] = png;
-        a["ariconUrl"] = BaseUrl + path;
+        a["IconUrl"] = BaseUrl + path;
         return Ok(new JsonObject { ["ariconUrl"] = BaseUrl + path });
     }
 }

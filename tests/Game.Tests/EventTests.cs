@@ -91,6 +91,26 @@ public class EventTests : GameTest
     }
 
     [Fact]
+    public void ALogOutLeavesNoScreenOpenAndTheNextEventPlays()
+    {
+        var next = Server.Seed["events"].AsArray().First(n => (int)n["id"] == 703);
+        OnlyEvent(702)["_sys"] = new JsonArray(1);
+        ShowStory(702);
+        LogOutThenLogInAs(MenuController.DefaultLoginTestCode);
+        Assert.False(UIPlayerSetting.Instance.gameObject.activeSelf);
+        Assert.False(UIEventStory.Instance.IsRun());
+
+        // The next event that comes is shown and its mini-game played.
+        Server.Seed["events"].AsArray().Add(next);
+        OnlyEvent(703)["_sys"] = new JsonArray(1);
+        ShowStory(703);
+        UIEventStory.Instance.OnMiniGameBTClick();
+        WaitFor(() => UIEventFingerGuess.Instance.IsRun());
+        UIEventFingerGuess.Instance.OnStoneButtonClick();
+        WaitFor(() => UIPopPrize.Instance.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void AWrongAnswerShowsTheRightOne()
     {
         ShowStory(701);

@@ -31,6 +31,35 @@ public class FeedTests : GameTest
         Assert.Equal("找不到宝箱", FeedBack.Instance.datas[0].pf_info);
     }
 
+    static string[] Conversation() { return FeedBack.Instance.datas.Select(d => d.pf_info).ToArray(); }
+
+    static void OpenChatAndWrite(string info)
+    {
+        UIPlayerFeedBack.Instance.Show();
+        WaitFor(() => FeedBack.Instance.GetFeedBackSuccess);
+        UIPlayerFeedBack.Instance.input.text = info;
+        UIPlayerFeedBack.Instance.OnSendBTClicked();
+        WaitFor(() => FeedBack.Instance.AddFeedBackSuccess);
+    }
+
+    [Fact]
+    public void EachAccountSeesOnlyItsOwnFeedback()
+    {
+        LoadPlayerData();
+        OpenChatAndWrite("A的问题");
+        string reply = Conversation()[1];
+        LogOutThenLogInAs("LOGIN_TEST_CODE_2");
+        OpenChatAndWrite("B的问题");
+        Assert.Equal(new[] { "B的问题", reply }, Conversation());
+        Assert.Equal(2, UIPlayerFeedBack.Instance.items.Count(i => i.activeSelf));
+
+        // A's messages are older than B's, and still load.
+        LogOutThenLogInAs(MenuController.DefaultLoginTestCode);
+        UIPlayerFeedBack.Instance.Show();
+        WaitFor(() => FeedBack.Instance.GetFeedBackSuccess);
+        Assert.Equal(new[] { "A的问题", reply }, Conversation());
+    }
+
     [Fact]
     public void TheGiftCodeEntryOpensFromTheFeedbackBoxAndGivesItsPrizes()
     {

@@ -56,10 +56,14 @@ public abstract class GameTest : IDisposable
         Assert.True(EngineLoop.RunUntil(condition, seconds), "timed out");
     }
 
-    /// <summary>Runs the start (token, version, login) until the LBS game waits for its start.</summary>
+    /// <summary>
+    /// Runs the start (token, version, login) until the LBS game waits for its start and the
+    /// scene's screens have run their Start (a player's first tap comes after that).
+    /// </summary>
     protected static void EnterLBS()
     {
         WaitFor(() => App.IsRunLBS() && LBSGame.Instance != null);
+        Frames(2);
     }
 
     /// <summary>The treasure-box tap that starts play, on a later run (no tutorial).</summary>
@@ -69,6 +73,16 @@ public abstract class GameTest : IDisposable
         TeachData.Instance.FirstTimeRunLBS = false;
         LBSGame.Instance.StartGame();
         Frames(2);
+    }
+
+    /// <summary>Logs out from the settings page and waits until the account of that test code is in the LBS game.</summary>
+    protected static void LogOutThenLogInAs(string login_code)
+    {
+        PlayerPrefs.SetString(Constants.login_test_code_save_key, login_code);
+        UIPlayerSetting.Instance.Show();
+        UIPlayerSetting.Instance.OnReturnLoginBTClicked();
+        WaitFor(() => App.IsRunMenu());
+        EnterLBS();
     }
 
     /// <summary>Plays and closes the announcements that pop when play starts (they block events).</summary>

@@ -99,6 +99,32 @@ public class PlayerSettingTests : GameTest
     }
 
     [Fact]
+    public void AnUploadedAvatarStaysWithItsAccount()
+    {
+        LoadPlayerData();
+        Page.Show();
+        NativeGallery.PickedImagePath = WritePicture("photo.png", 100, 100);
+        Page.OnUploadIconBTClicked();
+        WaitFor(() => !string.IsNullOrEmpty(PlayerHeadIcon.Instance.data.ariconUrl));
+        string avatar = PlayerHeadIcon.Instance.data.ariconUrl;
+
+        LogOutThenLogInAs("LOGIN_TEST_CODE_2");
+        StartPlay();
+        Page.Show();
+        Assert.EndsWith("avatar_96x96.png", Page.head_pic.pic_url);
+        Assert.EndsWith("avatar_96x96.png", UIHudUserInfo.Instance.head_pic.pic_url);
+
+        // After a restart too, A's page and HUD show the upload.
+        EngineLoop.Reset();
+        PlayerPrefs.SetString(Constants.login_test_code_save_key, MenuController.DefaultLoginTestCode);
+        Program.LoadFirstScene();
+        StartPlay();
+        Page.Show();
+        Assert.Equal(avatar, Page.head_pic.pic_url);
+        Assert.Equal(avatar, UIHudUserInfo.Instance.head_pic.pic_url);
+    }
+
+    [Fact]
     public void AGifIsRefused()
     {
         LoadPlayerData();

@@ -6,7 +6,7 @@ public class SoundSettingTests : GameTest
     [Fact]
     public void OKAppliesTheTogglesOnTheNextFrameAndKeepsThem()
     {
-        Frames(2);
+        EnterLBS();
         var ui = UIGameSetting.Instance;
         ui.Show();
         Assert.True(ui.back_ground_music.isOn && ui.button_click_sound.isOn && ui.random_event.isOn);

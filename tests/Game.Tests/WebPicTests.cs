@@ -11,6 +11,7 @@ public class WebPicTests : GameTest
     [Fact]
     public void APictureIsDownloadedCachedOnDiskAndShownAtItsSize()
     {
+        EnterLBS();
         WebPic pic = UIPlayerSetting.Instance.head_pic;
         pic.SetPicUrl(Pic("shown_40x20.png"));
         WaitFor(() => pic.img.overrideSprite != null);
@@ -30,6 +31,7 @@ public class WebPicTests : GameTest
     public void AShownPictureComesFromTheDiskCacheWithoutARequest()
     {
         string url = Pic("again_16x16.png");
+        EnterLBS();
         WebPic pic = UIPlayerSetting.Instance.head_pic;
         pic.SetPicUrl(url);
         WaitFor(() => pic.img.overrideSprite != null);
@@ -44,6 +46,7 @@ public class WebPicTests : GameTest
         // A new start with the same data: the cache list on disk is read again.
         EngineLoop.Reset();
         Program.LoadFirstScene();
+        EnterLBS();
         pic = UIPlayerSetting.Instance.head_pic;
         pic.SetPicUrl(url);
         WaitFor(() => pic.img.overrideSprite != null);
