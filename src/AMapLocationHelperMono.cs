@@ -308,7 +308,8 @@ public partial class AMapLocationHelperMono : MonoSingleton<AMapLocationHelperMo
 
         if ( Application.isEditor )
         {
-            StartCoroutine( SimulateLocation() );
+            // Started by name, as the weather is, so that StopLocation can end it.
+            StartCoroutine( "SimulateLocation" );
         }
         else
         {
@@ -344,6 +345,7 @@ public partial class AMapLocationHelperMono : MonoSingleton<AMapLocationHelperMo
         if ( is_locate )
         {
             helepr.stopLocation();
+            StopCoroutine( "SimulateLocation" );
             StopSearchLiveWeather();
             is_locate = false;
         }

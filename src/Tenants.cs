@@ -55,7 +55,8 @@ public class Tenants : DataManager<Tenants, TenantsDataChangedParam>
             poi.cls_type = PoiClsType.Shop;
             poi.tenant_Id = jsd["tenant_Id"].AsInt();
             poi.Artype = (TenantType)jsd["Artype"].AsInt();
-            poi.uni_type = UniTypeOf(poi.Artype);
+            // The server's place type (LBSPoi.UniType_Map_UIType) marks a stall; the other kinds follow Artype.
+            poi.uni_type = jsd.GetInt("uni_type", 0) == (int)PoiUniType.Stall ? PoiUniType.Stall : UniTypeOf(poi.Artype);
             poi.Name = jsd["Name"].AsString();
             poi.Longitude = jsd["Longitude"].AsDouble();
             poi.Latitude = jsd["Latitude"].AsDouble();

@@ -54,11 +54,55 @@ public class MapTests : GameTest
         Assert.InRange(int.Parse(BoxLabel(603).distance.text.TrimEnd('m')), 45, 56);
         Assert.NotNull(Label(p => p.Name == "书店"));
         Assert.Null(BoxLabel(601));
+    }
 
-        UIHUD.Instance.FilterPoiUniTypes.Remove(PoiUniType.Box);
-        LBSPoiManager.Instance.OnFilter();
-        Assert.Null(BoxLabel(603));
-        Assert.NotNull(Label(p => p.Name == "书店"));
+    [Fact]
+    public void TheFilterTogglesHideAndShowAKindOfPlaceAtOnce()
+    {
+        StartRadar();
+        WaitFor(() => Label(p => p.Name == "咖啡店") != null);
+        UIHUD.Instance.box_toggle.isOn = false;
+        Assert.Null(BoxLabel(601));
+        Assert.NotNull(Label(p => p.Name == "咖啡店"));
+        UIHUD.Instance.box_toggle.isOn = true;
+        Assert.NotNull(BoxLabel(601));
+    }
+
+    [Fact]
+    public void AStallShowsItsLabelAndExpandsWithUpToThreeStallIcons()
+    {
+        StartRadar();
+        WaitFor(() => Label(p => p.Name == "创意市集") != null && Label(p => p.Name == "咖啡店") != null);
+        var stall = Assert.IsType<LBSPoiStall>(Label(p => p.Name == "创意市集"));
+        Assert.Equal("创意市集", stall.arStallName.text);
+        Assert.IsType<LBSPoiTenant>(Label(p => p.Name == "咖啡店"));
+        stall.onClick();
+        Assert.True(stall.exARStallAnim.isPlaying);
+        Assert.Equal(new[] { "stall1_48x48.png", "stall2_48x48.png", "stall3_48x48.png" }, stall.exARStallIcons.Select(i => i.pic.pic_url.Substring(i.pic.pic_url.LastIndexOf('/') + 1)));
+    }
+
+    [Fact]
+    public void PlayingAgainAtOnceKeepsOneFixPerInterval()
+    {
+        AMapLocationHelper.android_interval = 5000;
+        StartPlay();
+        var loc = AMapLocationHelperMono.Instance;
+        WaitFor(() => loc.LatestLocation != null);
+        LBSGame.Instance.OnBackToAR();
+        WaitFor(() => App.IsRunMenu());
+        AppController.Instance.PushEvent(AppEvent.EnterLBS);
+        EnterLBS();
+        LBSGame.Instance.StartGame();
+        WaitFor(() => loc.is_locate);
+        // The game reads one fix per frame: each interval gets frames enough for two.
+        Frames(3);
+        int first = loc.LatestLocation.data_idx;
+        for (int i = 0; i < 4; i++)
+        {
+            EngineLoop.AdvanceClock(6);
+            Frames(3);
+        }
+        Assert.Equal(first + 4, loc.LatestLocation.data_idx);
     }
 
     [Fact]
