@@ -130,5 +130,6 @@ public class UIDownloadSlider : MonoBehaviour
         text_value.text = "0%";
         lastValue = 0.0f;
         curValue = 0.0f;
+        targetValue = 0.0f;
     }
 }

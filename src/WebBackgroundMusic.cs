@@ -8,14 +8,6 @@ public class WebBackgroundMusic : MonoBehaviour
 {
     public AudioStream.AudioStream player;
 
-    public bool IsPlaying
-    {
-        get
-        {
-            return player.isPlaying;
-        }
-    }
-
     public void Play(string url)
     {
         player.Stop();

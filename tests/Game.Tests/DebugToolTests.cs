@@ -94,7 +94,7 @@ public class DebugToolTests : GameTest
         panel.BgMusicTest(2);
         Assert.EndsWith(".mp3", Sound.Instance.web_bg_music.player.url);
         panel.BgMusicTest(-1);
-        Assert.False(Sound.Instance.web_bg_music.IsPlaying);
+        Assert.False(Sound.Instance.web_bg_music.player.isPlaying);
         panel.TestBT();
         Assert.True(UIVideoTest.Instance.content.activeSelf);
 
@@ -159,10 +159,19 @@ public class DebugToolTests : GameTest
         var slider = UnityEngine.Object.FindObjectOfType<UIDownloadSlider>();
         UIEventMgr.Pool.Fire(UIEventType.ShowUILoading);
         UIEventMgr.Pool.Fire(UIEventType.UpdateUIDownloadSliderArgs, null, new UpdateUIDownloadSliderArgs("", 0.5f));
-        WaitFor(() => slider.text_value.text == "50%");
-        Assert.Equal(0.5f, slider.image.fillAmount);
+        WaitFor(() => slider.image.fillAmount == 0.5f);
+        Assert.Equal("50%", slider.text_value.text);
         UIEventMgr.Pool.Fire(UIEventType.UpdateUIDownloadSliderArgs_2, null, new UpdateUIDownloadSliderArgs("", 0.8f));
         Assert.Equal("80%", slider.text_value.text);
+
+        // A second loading starts from 0 %, not from the last target.
+        UIEventMgr.Pool.Fire(UIEventType.ShowUILoading);
+        Assert.Equal("0%", slider.text_value.text);
+        UIEventMgr.Pool.Fire(UIEventType.UpdateUIDownloadSliderArgs, null, new UpdateUIDownloadSliderArgs("", 0.3f));
+        var shown = new List<int>();
+        WaitFor(() => { shown.Add(int.Parse(slider.text_value.text.TrimEnd('%'))); return slider.image.fillAmount == 0.3f; });
+        Assert.All(shown, p => Assert.InRange(p, 0, 30));
+        Assert.Equal("30%", slider.text_value.text);
 
         var target = UnityEngine.Object.FindObjectOfType<UIUpdateLoadTarget>(true);
         UIEventMgr.Pool.Fire(UIEventType.UpdateUILoadTarget, null, new UIUpdateLoadTargetArgs(3, 12));

@@ -126,10 +126,11 @@ public class FeedTests : GameTest
         Message.Instance.AddLocalMessage("本地 消息");
         Assert.Equal(new[] { "本地\u00A0消息" }, FeedRows());
         EngineLoop.AdvanceClock(Message.Instance.updateMessageInterval);
-        WaitFor(() => Message.Instance.UpdateSuccessOnce);
-        Frames(2);
-        Assert.Single(FeedRows());
+        // The two new messages come one at a time, half a second apart.
+        WaitFor(() => FeedRows().Length == 2);
+        float second = Time.time;
         WaitFor(() => FeedRows().Length == 3);
+        Assert.True(Time.time - second >= 0.49f);
         Assert.Equal("欢迎来到寻宝街区！", FeedRows()[1]);
         Assert.Equal("恭喜寻宝达人获得一级钥匙 x 1", FeedRows()[2]);
     }

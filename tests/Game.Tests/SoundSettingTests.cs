@@ -58,7 +58,7 @@ public class SoundSettingTests : GameTest
         s.PlayBgMusic("http://music.example/track.mp3");
         Assert.False(s.def_loc_bg_music_source.isPlaying);
         Assert.True(s.is_play_web_bg_music);
-        Assert.True(s.web_bg_music.IsPlaying);
+        Assert.True(s.web_bg_music.player.isPlaying);
         Assert.Equal("http://music.example/track.mp3", s.web_bg_music.player.url);
 
         s.BgMusicVolumeDown();
@@ -68,7 +68,7 @@ public class SoundSettingTests : GameTest
 
         s.PlayBgMusic("");
         Assert.False(s.is_play_web_bg_music);
-        Assert.False(s.web_bg_music.IsPlaying);
+        Assert.False(s.web_bg_music.player.isPlaying);
         Assert.True(s.def_loc_bg_music_source.isPlaying);
         s.StopBgMusic();
         Assert.False(s.def_loc_bg_music_source.isPlaying);

@@ -61,8 +61,10 @@ public class TaskTests : GameTest
         Assert.False(row.tags[2].gameObject.activeSelf);
         Assert.True(row.start_button.gameObject.activeSelf);
         Assert.False(row.count_down_txt.gameObject.activeSelf);
-        // The long intro gets the expand button, which opens it to its full height and back.
-        Frames(2);
+        // The long intro gets the expand button, which opens it to its full height and back; the
+        // short one gets none. One of the two rows is a clone of the template.
+        Frames(1);
+        Assert.False(Row(802).exp_button.gameObject.activeSelf);
         Assert.True(row.exp_button.gameObject.activeSelf);
         row.OnExpButtonClicked();
         Assert.Equal(row.intro_txt_auto_height.rectTransform.rect.height, row.intro_txt_layout.preferredHeight);

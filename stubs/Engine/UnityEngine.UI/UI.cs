@@ -214,8 +214,10 @@ namespace UnityEngine.UI
     {
         public enum FitMode { Unconstrained, MinSize, PreferredSize }
         public FitMode horizontalFit, verticalFit;
-        // The layout pass: a text on this object is sized to what it needs.
-        void LateUpdate()
+        // The layout pass: a text on this object is sized to what it needs. Runtime.Frame runs it
+        // for every active fitter, started or not, before the Updates (after input, which tests
+        // give between frames) and after the LateUpdates, as Unity lays out a canvas.
+        internal void Fit()
         {
             var text = GetComponent<Text>();
             if (text == null) return;

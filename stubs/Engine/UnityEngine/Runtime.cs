@@ -186,6 +186,7 @@ namespace UnityEngine
                 SceneManagement.SceneManager.ProcessPending();
                 foreach (var b in behaviours.ToList())
                     if (!b.started && b.awoken && b.isActiveAndEnabled && !b.destroyed) { b.started = true; Message(b, "Start"); }
+                LayOut();
                 foreach (var b in behaviours.ToList())
                     if (b.started && b.isActiveAndEnabled && !b.destroyed) Message(b, "Update");
                 StepCoroutines(false);
@@ -193,6 +194,7 @@ namespace UnityEngine
                 DG.Tweening.DOTween.Step();
                 foreach (var b in behaviours.ToList())
                     if (b.started && b.isActiveAndEnabled && !b.destroyed) Message(b, "LateUpdate");
+                LayOut();
                 foreach (var b in behaviours.ToList())
                     if (b.started && b.isActiveAndEnabled && !b.destroyed) Message(b, "OnGUI");
                 EndOfFrame = true;
@@ -200,6 +202,12 @@ namespace UnityEngine
                 ProcessDestroyQueue();
             }
             finally { InFrame = false; }
+        }
+
+        static void LayOut()
+        {
+            foreach (var f in behaviours.OfType<UI.ContentSizeFitter>().ToList())
+                if (f.awoken && f.isActiveAndEnabled && !f.destroyed) f.Fit();
         }
 
         internal static void Broadcast(string message, object arg)
