@@ -35,6 +35,17 @@ public class EventTests : GameTest
         WaitFor(() => UIEventStory.Instance.IsRun() && UIEventStory.Instance.content.activeSelf);
     }
 
+    /// <summary>Rock-paper-scissors (703) from its story card to the prize: stone against the system's scissors.</summary>
+    static void PlayStoneAgainstScissors()
+    {
+        OnlyEvent(703)["_sys"] = new JsonArray(1);
+        ShowStory(703);
+        UIEventStory.Instance.OnMiniGameBTClick();
+        WaitFor(() => UIEventFingerGuess.Instance.IsRun());
+        UIEventFingerGuess.Instance.OnStoneButtonClick();
+        WaitFor(() => UIPopPrize.Instance.gameObject.activeSelf);
+    }
+
     [Fact]
     public void TheCheckAsksTheServerOnlyWhenNothingBlocksIt()
     {
@@ -102,12 +113,7 @@ public class EventTests : GameTest
 
         // The next event that comes is shown and its mini-game played.
         Server.Seed["events"].AsArray().Add(next);
-        OnlyEvent(703)["_sys"] = new JsonArray(1);
-        ShowStory(703);
-        UIEventStory.Instance.OnMiniGameBTClick();
-        WaitFor(() => UIEventFingerGuess.Instance.IsRun());
-        UIEventFingerGuess.Instance.OnStoneButtonClick();
-        WaitFor(() => UIPopPrize.Instance.gameObject.activeSelf);
+        PlayStoneAgainstScissors();
     }
 
     [Fact]
@@ -163,12 +169,7 @@ public class EventTests : GameTest
     [Fact]
     public void RockPaperScissorsIsJudgedByGesture()
     {
-        OnlyEvent(703)["_sys"] = new JsonArray(1);
-        ShowStory(703);
-        UIEventStory.Instance.OnMiniGameBTClick();
-        WaitFor(() => UIEventFingerGuess.Instance.IsRun());
-        UIEventFingerGuess.Instance.OnStoneButtonClick();
-        WaitFor(() => UIPopPrize.Instance.gameObject.activeSelf);
+        PlayStoneAgainstScissors();
         Assert.Contains("(系统)", UIEventFingerGuess.Instance.tip.text);
         Assert.Contains("剪刀", UIEventFingerGuess.Instance.tip.text);
         Assert.Equal("恭喜你赢了，获得以下奖励：", UIPopPrize.Instance.title.text);

@@ -82,14 +82,20 @@ public class PlayerSettingTests : GameTest
         return path;
     }
 
-    [Fact]
-    public void TheAvatarIsScaledUploadedAndShown()
+    /// <summary>Picks a picture of that size on the settings page and waits until it is uploaded.</summary>
+    void UploadAvatar(int width, int height)
     {
         LoadPlayerData();
         Page.Show();
-        NativeGallery.PickedImagePath = WritePicture("photo.png", 300, 200);
+        NativeGallery.PickedImagePath = WritePicture("photo.png", width, height);
         Page.OnUploadIconBTClicked();
         WaitFor(() => !string.IsNullOrEmpty(PlayerHeadIcon.Instance.data.ariconUrl));
+    }
+
+    [Fact]
+    public void TheAvatarIsScaledUploadedAndShown()
+    {
+        UploadAvatar(300, 200);
         Assert.Equal("上传成功", App.Instance.tip_text.text);
         Assert.Equal(PlayerHeadIcon.Instance.data.ariconUrl, Page.head_pic.pic_url);
         // The shorter side comes to 80 pixels: 300x200 is loaded at most 120 wide.
@@ -101,11 +107,7 @@ public class PlayerSettingTests : GameTest
     [Fact]
     public void AnUploadedAvatarStaysWithItsAccount()
     {
-        LoadPlayerData();
-        Page.Show();
-        NativeGallery.PickedImagePath = WritePicture("photo.png", 100, 100);
-        Page.OnUploadIconBTClicked();
-        WaitFor(() => !string.IsNullOrEmpty(PlayerHeadIcon.Instance.data.ariconUrl));
+        UploadAvatar(100, 100);
         string avatar = PlayerHeadIcon.Instance.data.ariconUrl;
 
         LogOutThenLogInAs("LOGIN_TEST_CODE_2");
