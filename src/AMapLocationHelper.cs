@@ -177,7 +177,7 @@ public partial class AMapLocationHelper
 
     private void destroyLocation_()
     {
-        GetJavaObject().Call("destroyLocation_()");
+        GetJavaObject().Call("destroyLocation_");
     }
 
     //天气

@@ -220,15 +220,16 @@ public partial class AMapLocationHelperMono : MonoSingleton<AMapLocationHelperMo
         string    cache_msg = new_locdata_cache.Dequeue();
 
         // The expected fields are latitude, longitude, accuracy, altitude, speed and city, then on
-        // Android optional locType, provider and coordType. A malformed number throws after the
-        // message was dequeued, so it is not retried.
+        // Android optional locType, provider and coordType. Numbers are written with a decimal point
+        // whatever the phone's locale. A malformed number throws after the message was dequeued,
+        // so it is not retried.
         string[]  parts     = cache_msg.Split( ',' );
         LocationData data      = new LocationData();
-        data.latitude       = double.Parse( parts[0] );
-        data.longitude      = double.Parse( parts[1] );
-        data.accuracy       = float.Parse( parts[2] );
-        data.altitude       = double.Parse( parts[3] );
-        data.speed          = float.Parse( parts[4] );
+        data.latitude       = double.Parse( parts[0], System.Globalization.CultureInfo.InvariantCulture );
+        data.longitude      = double.Parse( parts[1], System.Globalization.CultureInfo.InvariantCulture );
+        data.accuracy       = float.Parse( parts[2], System.Globalization.CultureInfo.InvariantCulture );
+        data.altitude       = double.Parse( parts[3], System.Globalization.CultureInfo.InvariantCulture );
+        data.speed          = float.Parse( parts[4], System.Globalization.CultureInfo.InvariantCulture );
         data.city           = parts[5];
 
         // 精度过差的定位数据直接丢弃
@@ -403,7 +404,7 @@ public partial class AMapLocationHelperMono : MonoSingleton<AMapLocationHelperMo
 			// The second field is the temperature, rounded, so "23.6" becomes 24. onWeatherChanged
 			// fires only when the rounded value changes; messages with fewer than two fields are
 			// ignored.
-			int newTemperature = Mathf.RoundToInt( float.Parse( parts[ 1 ] ) );
+			int newTemperature = Mathf.RoundToInt( float.Parse( parts[ 1 ], System.Globalization.CultureInfo.InvariantCulture ) );
 			if ( newTemperature != temperature )
 			{
 				temperature = newTemperature;

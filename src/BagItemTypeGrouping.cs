@@ -119,9 +119,8 @@ public class BagItemTypeGrouping : DataManager<BagItemTypeGrouping, BagItemTypeG
                     tg.id = childjsd.GetInt("id", 0);
                     tg.type_list = new List<BagItemType>();
                     tg.ast_proptype.Split(',').ForEach(s => {
-                        int t = int.Parse(s);
-                        // Type numbers the client does not accept are dropped.
-                        if (BagItem.IsValidItemType(t))
+                        // Empty entries and type numbers the client does not accept are dropped.
+                        if (int.TryParse(s, out int t) && BagItem.IsValidItemType(t))
                             tg.type_list.Add((BagItemType)t);
                     });
                     // A group left with no accepted types is discarded.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using LitJson;
 using UnityEngine;
@@ -278,10 +279,11 @@ public class Boxes : DataManager<Boxes, BoxesDataChangedParam>
         api.AddField("id", box.box_Id);
         api.AddField("customerId", MonoSingleton<Player>.Instance.user_id);
         api.AddField("type", use_what);
-        // Coordinates and accuracy of the latest location are sent as strings.
-        api.AddField("longitude", loc.longitude.ToString());
-        api.AddField("latitude", loc.latitude.ToString());
-        api.AddField("accuracy", loc.accuracy.ToString());
+        // Coordinates and accuracy of the latest location are sent as strings, with a decimal point
+        // whatever the phone's locale.
+        api.AddField("longitude", loc.longitude.ToString(CultureInfo.InvariantCulture));
+        api.AddField("latitude", loc.latitude.ToString(CultureInfo.InvariantCulture));
+        api.AddField("accuracy", loc.accuracy.ToString(CultureInfo.InvariantCulture));
         api.AddFieldTimeStamp();
         api.AddFieldSign();
         yield return api.Start();

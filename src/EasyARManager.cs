@@ -22,8 +22,9 @@ public class EasyARManager : MonoBehaviour
         // Unity's fieldOfView is the vertical angle in degrees, read once here, so later FOV or
         // aspect changes made through GUIDebug are not reflected.
         SightAngleHeight = Camera.main.fieldOfView;
-        // Width is taken as vertical angle times aspect, e.g. 60 * 0.5625 (portrait 9:16) = 33.75.
-        SightAngleWidtht = Camera.main.fieldOfView * Camera.main.aspect;
+        // The width's angle follows from the tangent of the half angle times aspect, e.g. 60 and
+        // 0.5625 (portrait 9:16) give 35.98.
+        SightAngleWidtht = 2f * Mathf.Atan(Mathf.Tan(Camera.main.fieldOfView * 0.5f * Mathf.Deg2Rad) * Camera.main.aspect) * Mathf.Rad2Deg;
 
         Instance = this;
 

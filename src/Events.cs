@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using LitJson;
 using System.Linq;
@@ -486,9 +487,9 @@ public class Events : DataManager<Events, EventDataChangedParam>
             UILog.Log("定时请求触发事件启动", checkTriggerEventInterval);
             WaitWebAPI api = new WaitWebAPI("CheckTriggerEventV2", Constants.api_checktriggerevent_v2, true);
             api.AddField("userid", Player.Instance.user_id);
-            api.AddField("longitude", loc.longitude.ToString());
-            api.AddField("latitude", loc.latitude.ToString());
-            api.AddField("accuracy", loc.accuracy.ToString());
+            api.AddField("longitude", loc.longitude.ToString(CultureInfo.InvariantCulture));
+            api.AddField("latitude", loc.latitude.ToString(CultureInfo.InvariantCulture));
+            api.AddField("accuracy", loc.accuracy.ToString(CultureInfo.InvariantCulture));
             api.AddFieldTimeStamp();
             api.AddFieldSign();
             yield return api.Start();
@@ -699,9 +700,9 @@ public class Events : DataManager<Events, EventDataChangedParam>
             api.AddField("userid", Player.Instance.user_id);
             api.AddField("qid", e.question.id);
             api.AddField("answer", e.player_answer);
-            api.AddField("longitude", loc.longitude.ToString());
-            api.AddField("latitude", loc.latitude.ToString());
-            api.AddField("accuracy", loc.accuracy.ToString());
+            api.AddField("longitude", loc.longitude.ToString(CultureInfo.InvariantCulture));
+            api.AddField("latitude", loc.latitude.ToString(CultureInfo.InvariantCulture));
+            api.AddField("accuracy", loc.accuracy.ToString(CultureInfo.InvariantCulture));
             api.AddFieldTimeStamp();
             api.AddFieldSign();
             App.ShowHideNetLoading(true);
@@ -841,9 +842,9 @@ public class Events : DataManager<Events, EventDataChangedParam>
         WaitWebAPI api = new WaitWebAPI("GetChapterEventV2", Constants.api_artaskevent_v2, true);
         api.AddField("userid", Player.Instance.user_id);
         api.AddField("tsid", sub.id);
-        api.AddField("longitude", loc.longitude.ToString());
-        api.AddField("latitude", loc.latitude.ToString());
-        api.AddField("accuracy", loc.accuracy.ToString());
+        api.AddField("longitude", loc.longitude.ToString(CultureInfo.InvariantCulture));
+        api.AddField("latitude", loc.latitude.ToString(CultureInfo.InvariantCulture));
+        api.AddField("accuracy", loc.accuracy.ToString(CultureInfo.InvariantCulture));
         api.AddFieldTimeStamp();
         api.AddFieldSign();
         if (t.debug)
@@ -1037,9 +1038,9 @@ public class Events : DataManager<Events, EventDataChangedParam>
             api.AddField("tsid", e.ae_atsid);
             api.AddField("eid", e.id);
             api.AddField("answer", e.player_answer);
-            api.AddField("longitude", loc.longitude.ToString());
-            api.AddField("latitude", loc.latitude.ToString());
-            api.AddField("accuracy", loc.accuracy.ToString());
+            api.AddField("longitude", loc.longitude.ToString(CultureInfo.InvariantCulture));
+            api.AddField("latitude", loc.latitude.ToString(CultureInfo.InvariantCulture));
+            api.AddField("accuracy", loc.accuracy.ToString(CultureInfo.InvariantCulture));
             api.AddFieldTimeStamp();
             api.AddFieldSign();
             App.ShowHideNetLoading(true);

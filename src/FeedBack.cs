@@ -110,7 +110,7 @@ public class FeedBack : DataManager<FeedBack, FeedBackDataChangedParam>
 				UILog.Log("更新问题反馈数据失败", api.msg, api.code);
 
 				if (pop_error)
-					UILog.Log("更新问题反馈数据失败：" + api.msg + "(" + api.code + ")");
+					App.PopOK("更新问题反馈数据失败：" + api.msg + "(" + api.code + ")");
 
 				// A non-1000 code still sets the flag; only a network error leaves it false.
 				GetFeedBackSuccess = true;

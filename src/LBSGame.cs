@@ -136,9 +136,9 @@ public class LBSGame : MonoBehaviour
         {
             AndroidPermissionHelper.Instance.AskLBSGamePlayPermissions();
             var data = AndroidPermissionHelper.Instance.datas[AndroidPermissionHelper.Instance.WRITE_STORAGE];
-            // Android API 23 is where runtime permissions begin; below it the camera waits 0.5 s
-            // and then until the app has focus again.
-            if (NativeApp.Instance.Android_OS_SDK_INT < 23)
+            // Android API 23 is where runtime permissions begin; from it on the dialog takes the
+            // focus, so the camera waits 0.5 s and then until the app has focus again.
+            if (NativeApp.Instance.Android_OS_SDK_INT >= 23)
             {
                 yield return new WaitForSeconds(0.5f);
                 yield return new WaitUntil(() => Application.isFocused);

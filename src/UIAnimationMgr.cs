@@ -18,10 +18,10 @@ public class UIAnimationMgr : MonoSingleton<UIAnimationMgr>
 
 		if (anim == true) 
 		{
-			// Starting from zero makes the panel grow in; InBack overshoots slightly before
+			// Starting from zero makes the panel grow in; OutBack overshoots slightly before
 			// settling.
 			obj.localScale = new Vector3 (0, 0, 0);
-			obj.DOScale (new Vector3 (1, 1, 1), 0.6f).SetEase(Ease.InBack).onComplete = Complete;
+			obj.DOScale (new Vector3 (1, 1, 1), 0.6f).SetEase(Ease.OutBack).onComplete = Complete;
 		} 
 		else 
 		{

@@ -86,20 +86,19 @@ public class UIBagItemCombin : MonoSingleton<UIBagItemCombin>
 
 	public void Show(int item_id)
 	{
-		tag_item_id = item_id;
-
 		//碎片合成公式
-		if (-1 == tag_item_id)
+		if (-1 == item_id)
 		{
 			title.text = "碎片合成";
 		}
 		//特定碎片合成公式
 		else
 		{
-			var item = MonoSingleton<Bag>.Instance.FindItem(tag_item_id);
+			var item = MonoSingleton<Bag>.Instance.FindItem(item_id);
 			if (null == item)
 			{
-				// If the item is no longer in the bag, the dialog does not open.
+				// If the item is no longer in the bag, the dialog does not open, and an open one
+				// keeps its target.
 				return;
 			}
 			// The fragment's aboutid and type are cached so Refresh can still filter after the
@@ -108,6 +107,7 @@ public class UIBagItemCombin : MonoSingleton<UIBagItemCombin>
 			tag_item_pmk_type = item.pmk_type;
 			title.text = item.pmk_name;
 		}
+		tag_item_id = item_id;
 
 		gameObject.SetActive(true);
 

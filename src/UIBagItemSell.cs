@@ -48,6 +48,7 @@ public class UIBagItemSell : MonoSingleton<UIBagItemSell>
 	{
 		Show(icon, title, price, total_count, ok, cancel);
 		sell_gold.SetActive(true);
+		UpdateTotalGold();
 		take_all_text.text = "全部出售";
 	}
 
@@ -193,9 +194,9 @@ public class UIBagItemSell : MonoSingleton<UIBagItemSell>
 	{
 		if (!is_manual_input) return;
 
-		// Empty text reads as 0, is clamped to 1 and written back. Typing 50 with a maximum of 12
-		// gives 12.
-		int int_val = string.IsNullOrEmpty(value) ? 0 : int.Parse(value);
+		// Empty or unreadable text (a lone minus, a number past int) reads as 0, is clamped to 1 and
+		// written back. Typing 50 with a maximum of 12 gives 12.
+		int int_val = int.TryParse(value, out int v) ? v : 0;
 		// An unchanged value returns early, so no extra writes are made.
 		if (sell_count == int_val) return;
 

@@ -32,7 +32,7 @@ public class UICacheMerchantList : MonoBehaviour
         UICacheMerchantListItem item = Instantiate(prefab) as UICacheMerchantListItem;
         item.gameObject.transform.SetParent(grid.transform);
         item.gameObject.transform.localScale = new Vector3(1, 1, 1);
-        item.gameObject.transform.localRotation = new Quaternion(0, 0, 0, 0);
+        item.gameObject.transform.localRotation = Quaternion.identity;
         item.gameObject.transform.localPosition = new Vector3(item.gameObject.transform.localPosition.x, item.gameObject.transform.localPosition.y, 0);
 
         item.Init(picture_id);

@@ -189,7 +189,7 @@ public class UILog : MonoSingleton<UILog>
 
 		if (this.is_search)
         {
-			if (log_str.Contains(search_str))
+			if (log_str.IndexOf(search_str, System.StringComparison.OrdinalIgnoreCase) >= 0)
 			{
 				this.InsertLog(sub_log);
 			}

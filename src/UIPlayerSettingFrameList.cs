@@ -44,7 +44,7 @@ public class UIPlayerSettingFrameList : MonoBehaviour
         item.gameObject.SetActive(true);
         item.gameObject.transform.SetParent(content.transform);
         item.gameObject.transform.localScale = new Vector3(1, 1, 1);
-        item.gameObject.transform.localRotation = new Quaternion(0, 0, 0, 0);
+        item.gameObject.transform.localRotation = Quaternion.identity;
         // Zeroes only z so a prefab's x and y survive reparenting under the layout.
         item.gameObject.transform.localPosition = new Vector3(item.gameObject.transform.localPosition.x, item.gameObject.transform.localPosition.y, 0);
 

@@ -66,7 +66,7 @@ public class UIPlayerSettingIconList : MonoBehaviour
         item.gameObject.SetActive(true);
         item.gameObject.transform.SetParent(content.transform);
         item.gameObject.transform.localScale = new Vector3(1, 1, 1);
-        item.gameObject.transform.localRotation = new Quaternion(0, 0, 0, 0);
+        item.gameObject.transform.localRotation = Quaternion.identity;
         item.gameObject.transform.localPosition = new Vector3(item.gameObject.transform.localPosition.x, item.gameObject.transform.localPosition.y, 0);
 
         items.Add(item);

@@ -119,9 +119,10 @@ public class UIDownloadSlider : MonoBehaviour
 
         image.fillAmount = args.value;
         text_value.text = Mathf.RoundToInt(args.value * 100).ToString() + "%";
-        // Setting both values makes the next queued step start from this point.
+        // Setting the target as well makes the next queued step start from this point.
         lastValue = args.value;
         curValue = args.value;
+        targetValue = args.value;
     }
 
     private void ShowUILoadingHandler(object sender, System.EventArgs args)

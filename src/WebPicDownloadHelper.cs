@@ -53,6 +53,7 @@ public class WebPicDownloadHelper : MonoBehaviour
                     {
                         Log("加载图片失败：" + url + "，" + file_url + "，" + error);
                     }
+                    www.Dispose();
                 }
                 else
                 {
@@ -77,6 +78,7 @@ public class WebPicDownloadHelper : MonoBehaviour
             {
                 Log("下载图片出错：" + url + "，" + error);
             }
+            www.Dispose();
         }
 
         // A listed hash that neither loaded nor downloaded is removed along with its file.

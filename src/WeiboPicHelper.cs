@@ -35,8 +35,10 @@ public class WaitDownloadWebPics : CustomYieldInstruction
 
     public WaitDownloadWebPics(List<string> urls)
     {
-        // With an empty list no callback ever arrives, so waiting never ends.
+        // With an empty list no callback arrives, so there is nothing to wait for and none failed.
         count = urls.Count;
+        wait = count > 0;
+        success = count == 0;
         failed_urls = new List<string>();
         urls.ForEach(url => {
             MonoSingleton<WebPicDownloader>.Instance.AddTask(url, OnWebPicDownload);

@@ -126,6 +126,7 @@ public class TeachData : DataManager<TeachData, TeachDataChangedParam>
 				sr.Close();
 				ms.Close();
 			}
+			uwr.Dispose();
 			List<Texture2D> Textures = new List<Texture2D>();
 			for (int i = 0; i < pic_names.Count; i++)
 			{
@@ -158,6 +159,7 @@ public class TeachData : DataManager<TeachData, TeachDataChangedParam>
 						error
 					});
 				}
+				uwr.Dispose();
 			}
 			// pics is the cached list itself, so the sprites are added to Teach_Pic_AR or
 			// Teach_Pic_LBS.

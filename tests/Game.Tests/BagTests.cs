@@ -35,6 +35,9 @@ public class BagTests : GameTest
     [Fact]
     public void TheBagShowsThePlayersPointsAndTheItemsOfTheChosenGroup()
     {
+        // A type list with a trailing comma still loads; a group with no types is left out.
+        Server.Seed["bag_groups"][1]["ast_proptype"] = "2,6,";
+        Server.Seed["bag_groups"].AsArray().Add(new JsonObject { ["id"] = 6, ["ast_name"] = "空", ["ast_proptype"] = "" });
         OpenBag();
         Assert.Equal("500", UIBag.Instance.gold.text);
         Assert.Equal("20", UIBag.Instance.diamond.text);
@@ -183,6 +186,11 @@ public class BagTests : GameTest
         WaitFor(() => UIPop.Instance.gameObject.activeSelf);
         Assert.StartsWith("兑换成功，已兑换2个", UIPop.Instance.msg_text.text);
         Reloaded(() => Item("小程序积分卡").pmk_counts == 8);
+
+        // Selling it next shows the total, though the gold row was hidden for the exchange.
+        UIPop.Instance.OnOKButtonClicked();
+        UIBag.Instance.OnSellButtonClicked();
+        Assert.Equal("1", sell.total_gold.text);
     }
 
     [Fact]

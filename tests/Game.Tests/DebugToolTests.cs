@@ -172,6 +172,10 @@ public class DebugToolTests : GameTest
         WaitFor(() => { shown.Add(int.Parse(slider.text_value.text.TrimEnd('%'))); return slider.image.fillAmount == 0.3f; });
         Assert.All(shown, p => Assert.InRange(p, 0, 30));
         Assert.Equal("30%", slider.text_value.text);
+        // A direct update below the last target is where the next queued step starts.
+        UIEventMgr.Pool.Fire(UIEventType.UpdateUIDownloadSliderArgs_2, null, new UpdateUIDownloadSliderArgs("", 0.1f));
+        UIEventMgr.Pool.Fire(UIEventType.UpdateUIDownloadSliderArgs, null, new UpdateUIDownloadSliderArgs("", 0.2f));
+        WaitFor(() => slider.image.fillAmount == 0.2f);
 
         var target = UnityEngine.Object.FindObjectOfType<UIUpdateLoadTarget>(true);
         UIEventMgr.Pool.Fire(UIEventType.UpdateUILoadTarget, null, new UIUpdateLoadTargetArgs(3, 12));

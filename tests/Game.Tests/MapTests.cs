@@ -126,6 +126,15 @@ public class MapTests : GameTest
     [Fact]
     public void ABoxOpensWithItsKeyAndPaysItsPrize()
     {
+        // On a phone whose locale writes decimals with a comma, the fixes read and the location sent stay right.
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try { OpenBoxWithKey(); }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+    }
+
+    static void OpenBoxWithKey()
+    {
         StartRadar();
         BoxLabel(601).onClick();
         Assert.Equal("钥匙", UIPop.Instance.yes_text.text);
@@ -228,6 +237,8 @@ public class MapTests : GameTest
             Frames(2);
             Assert.Equal(DeviceOrientationMonitor.Instance.Attitude, ar.transform.rotation);
             Assert.NotEqual(Quaternion.identity, ar.transform.rotation);
+            // The width's angle of a 60 degree high view on a 9:16 portrait screen.
+            Assert.Equal(35.98, ar.SightAngleWidtht, 2);
         }
         finally { Input.gyro.attitude = Quaternion.identity; }
     }

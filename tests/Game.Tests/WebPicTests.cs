@@ -81,6 +81,10 @@ public class WebPicTests : GameTest
         App.Instance.StartCoroutine(Wait(one, () => done = true));
         WaitFor(() => done);
         Assert.True(one.success);
+
+        var none = new WaitDownloadWebPics(new List<string>());
+        Assert.False(none.keepWaiting);
+        Assert.True(none.success);
     }
 
     static IEnumerator Wait(CustomYieldInstruction w, System.Action then)
