@@ -124,8 +124,9 @@ public class WebPicCacher : MonoSingleton<WebPicCacher>
     {
         if (cache.ContainsKey(hash_code_id))
         {
-            if (null != cache[hash_code_id].sprite) Destroy(cache[hash_code_id].sprite);
-            if (null != cache[hash_code_id].texture) Destroy(cache[hash_code_id].texture);
+            var data = cache[hash_code_id];
+            if (null != data.sprite) Destroy(data.sprite);
+            if (null != data.texture) Destroy(data.texture);
             cache.Remove(hash_code_id);
             var pth = FilePath(hash_code_id);
             File.Delete(pth);
