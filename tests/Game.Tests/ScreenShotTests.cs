@@ -12,7 +12,8 @@ public class ScreenShotTests : GameTest
         WaitFor(() => PhotoFrame.Instance.GetPhotoFrameSuccessOnce);
         // Only the frames' advertisements, and a second load does not double them.
         PhotoFrame.Instance.GetPhotoFrame(false);
-        WaitFor(() => Server.Hits["api/getadvertisement"] == 2 && PhotoFrame.Instance.GetPhotoFrameSuccess);
+        WaitFor(() => PhotoFrame.Instance.GetPhotoFrameSuccess);
+        Assert.Equal(2, Hits("getadvertisement"));
         Assert.Equal(new[] { 901, 902 }, PhotoFrame.Instance.datas.Select(d => d.id));
 
         var ui = UIScreenShot.Instance;

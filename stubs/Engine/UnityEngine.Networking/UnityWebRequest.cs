@@ -78,15 +78,20 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            System.Threading.Interlocked.Increment(ref in_flight);
             Task.Run(async () =>
             {
                 try { await Run(); }
                 catch (Exception e) { Fail(Result.ConnectionError, ErrorText(e)); }
                 isDone = true;
                 op.is_done = true;
+                System.Threading.Interlocked.Decrement(ref in_flight);
             });
             return op;
         }
+
+        /// <summary>Requests sent and not yet answered, of any run.</summary>
+        internal static int in_flight;
 
         static string ErrorText(Exception e)
         {

@@ -45,10 +45,14 @@ namespace UnityEngine
             Time.skipped += seconds;
         }
 
-        /// <summary>Ends every object and forgets the scenes: a fresh start for the next run.</summary>
+        /// <summary>
+        /// Ends every object and forgets the scenes: a fresh start for the next run. Requests the
+        /// last run sent are let land first, so none reaches the server in the next.
+        /// </summary>
         public static void Reset()
         {
             Runtime.DestroyAll();
+            System.Threading.SpinWait.SpinUntil(() => Networking.UnityWebRequest.in_flight == 0, 30000);
             SceneManagement.SceneManager.ProcessPending(false);
             PlayerPrefs.Reload();
             Exceptions.Clear();
