@@ -12,7 +12,7 @@ public partial class AMapLocationHelper
     public static float CalcLatLngDistance( double startLatitude, double startLongitude, double endLatitude, double endLongitude )
     {
         //地球直径
-        double EARTH_RADIUS = 1.27420015798544e7;
+        double EARTH_DIAMETER = 1.27420015798544e7;
         double deg2radFactor = 0.01745329251994329;
 
         //创建两个经纬度点坐标（弧度制）
@@ -39,9 +39,8 @@ public partial class AMapLocationHelper
         // Cartesian x, y, z.
         double d = Math.Sqrt( (s3*s2-e3*e2)*(s3*s2-e3*e2) + (s3*s0-e3*e0)*(s3*s0-e3*e0) + (s1-e1)*(s1-e1) );
 
-        // Arc length equals diameter × asin(chord/2), which is why the constant above is the
-        // diameter.
-        double b = Math.Asin( d / 2 ) * EARTH_RADIUS;
+        // Arc length equals diameter × asin(chord/2).
+        double b = Math.Asin( d / 2 ) * EARTH_DIAMETER;
 
         // This narrows to float, so above about 8,400 km the step between values reaches 1 m.
         return (float)b;

@@ -62,7 +62,7 @@ public partial class AMapLocationHelperMono : MonoSingleton<AMapLocationHelperMo
     public bool      is_locate;
     public float     total_move;
 
-    private AMapLocationHelper   helepr;
+    private AMapLocationHelper   helper;
 
 
 }
@@ -87,7 +87,7 @@ public partial class AMapLocationHelperMono : MonoSingleton<AMapLocationHelperMo
         // onWeatherChanged.
         temperature       = int.MinValue;
 
-		helepr            = new AMapLocationHelper();
+		helper            = new AMapLocationHelper();
 
         if ( Application.platform == RuntimePlatform.Android )
         {
@@ -168,32 +168,32 @@ public partial class AMapLocationHelperMono : MonoSingleton<AMapLocationHelperMo
 
         if ( GUILayout.Button( "setAPIKey" ) )
         {
-            helepr.setAPIKey(useKey);
+            helper.setAPIKey(useKey);
         }
 
         if ( GUILayout.Button( "createLocationManager" ) )
         {
-            helepr.createLocationManager();
+            helper.createLocationManager();
         }
 
         if ( GUILayout.Button( "configLocationManager" ) )
         {
-            helepr.configLocationManager();
+            helper.configLocationManager();
         }
         
         if ( GUILayout.Button( "startLocationOnce" ) )
         {
-            helepr.startRequestLocation();
+            helper.startRequestLocation();
         }
 
         if ( GUILayout.Button( "startLocation" ) )
         {
-            helepr.startLocation();
+            helper.startLocation();
         }
 
         if ( GUILayout.Button( "stopLocation" ) )
         {
-            helepr.stopLocation();
+            helper.stopLocation();
         }
     }
 }
@@ -291,11 +291,11 @@ public partial class AMapLocationHelperMono : MonoSingleton<AMapLocationHelperMo
     {
         UILog.Log( nameof( AMapLocationHelperMono ) + "." + nameof( InitLocation ) );
 
-        helepr.setAPIKey( useKey );
-        helepr.createLocationManager();
+        helper.setAPIKey( useKey );
+        helper.createLocationManager();
         // configLocationManager reads android_httpTimeOut and android_interval now, so values
         // tuned later apply only after a restart.
-        helepr.configLocationManager();
+        helper.configLocationManager();
     }
 
     // 开启定位功能
@@ -314,7 +314,7 @@ public partial class AMapLocationHelperMono : MonoSingleton<AMapLocationHelperMo
         }
         else
         {
-            helepr.startLocation();
+            helper.startLocation();
         }
 
         StartSearchLiveWeather();
@@ -345,7 +345,7 @@ public partial class AMapLocationHelperMono : MonoSingleton<AMapLocationHelperMo
     {
         if ( is_locate )
         {
-            helepr.stopLocation();
+            helper.stopLocation();
             StopCoroutine( "SimulateLocation" );
             StopSearchLiveWeather();
             is_locate = false;
@@ -385,7 +385,7 @@ public partial class AMapLocationHelperMono : MonoSingleton<AMapLocationHelperMo
         {
             if ( LatestLocation != null && !string.IsNullOrEmpty( LatestLocation.city ) )
             {
-                helepr.StartSearchLiveWeather( LatestLocation.city );
+                helper.StartSearchLiveWeather( LatestLocation.city );
             }
 
             yield return new WaitForSeconds( 600f );

@@ -86,14 +86,14 @@ public class ARPic : DataManager<ARPic,DataChangedParam>
     List<ARPictureData> datas = new List<ARPictureData>();
     Dictionary<int, ARPictureData> dict = new Dictionary<int, ARPictureData>();
 
-    public bool DownLoadARPicSucces { get; set; }
+    public bool DownLoadARPicSuccess { get; set; }
 
 
     public void ReSet()
     {
         datas.Clear();
         dict.Clear();
-        DownLoadARPicSucces = false;
+        DownLoadARPicSuccess = false;
     }
 
     /// <summary>

@@ -30,7 +30,7 @@ public class BagItem
 		return t == 2 || (2 <= t && t <= 6);
 	}
 
-	public bool CanNaV()
+	public bool CanNav()
 	{
 		return pmk_type == BagItemType.Ticket && p_storeid != 0;
 	}

@@ -110,7 +110,7 @@ public class CurActivityEvent : DataManager<CurActivityEvent, CurActivityChanged
     }
 
 
-    public void OnPlayerChangeSelectdPoi() {
+    public void OnPlayerChangeSelectedPoi() {
         if (cur_activity_id == -1) {
             return ;
         }
@@ -261,7 +261,7 @@ public class CurActivityEvent : DataManager<CurActivityEvent, CurActivityChanged
                 // ae_distance 50. The state advances only if the finish request started; otherwise
                 // it is retried next frame.
                 if (ep.dis <= e.ae_distance) {
-                    if (Events.Instance.StartFinishAcitivityEvent(e)) {
+                    if (Events.Instance.StartFinishActivityEvent(e)) {
                         LBSPoiManager.Instance.ClearSelectedPoi();
                         cur_activity_state = CurActivityState.FinishEvent;
                     }

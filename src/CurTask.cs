@@ -117,7 +117,7 @@ public class CurTask : DataManager<CurTask, CurTaskChangedParam> {
     }
 
 
-    public void OnPlayerChangeSelectdPoi() {
+    public void OnPlayerChangeSelectedPoi() {
         if (cur_task_id == -1) {
             return ;
         }
@@ -164,7 +164,7 @@ public class CurTask : DataManager<CurTask, CurTaskChangedParam> {
     /// Only PlayerCloseEvent and the two finish-request errors clear the selection. NextEvent keeps
     /// ChapteEvent, and every other handled result returns to the chapter list in Idle.
     /// </summary>
-    public void OnCurTaskChapteEventEnded(int task_id, ChapterEventResultType rslt_type, string req_error_msg="") {
+    public void OnCurTaskChapterEventEnded(int task_id, ChapterEventResultType rslt_type, string req_error_msg="") {
         if (cur_task_id != task_id) {
             return ;
         }

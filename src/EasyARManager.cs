@@ -13,7 +13,7 @@ public class EasyARManager : MonoBehaviour
     /// 启动时计算
     /// </summary>
     public float SightAngleHeight { get; set; }
-    public float SightAngleWidtht { get; set; }
+    public float SightAngleWidth { get; set; }
     public EasyARCameraDevice camDevice;
 
     void Awake()
@@ -24,7 +24,7 @@ public class EasyARManager : MonoBehaviour
         SightAngleHeight = Camera.main.fieldOfView;
         // The width's angle follows from the tangent of the half angle times aspect, e.g. 60 and
         // 0.5625 (portrait 9:16) give 35.98.
-        SightAngleWidtht = 2f * Mathf.Atan(Mathf.Tan(Camera.main.fieldOfView * 0.5f * Mathf.Deg2Rad) * Camera.main.aspect) * Mathf.Rad2Deg;
+        SightAngleWidth = 2f * Mathf.Atan(Mathf.Tan(Camera.main.fieldOfView * 0.5f * Mathf.Deg2Rad) * Camera.main.aspect) * Mathf.Rad2Deg;
 
         Instance = this;
 

@@ -552,7 +552,7 @@ public class Events : DataManager<Events, EventDataChangedParam>
             if (idx == -1)
                 idx = 0;   //不含剧本事件, 取第一个普通事件
             // current_new_event is set before anything is shown. While it is non-null, the check
-            // loop skips its requests, StartFinishAcitivityEvent refuses to run, and
+            // loop skips its requests, StartFinishActivityEvent refuses to run, and
             // CheckDelayForceOffline returns true.
             current_new_event = new_events[idx];
             new_events.RemoveAt(idx);
@@ -562,7 +562,7 @@ public class Events : DataManager<Events, EventDataChangedParam>
             yield return new WaitWhile(() => { return UIEventTrigger.Instance.IsRun(); }); //等用户看完提示
 
             // For activity events the loop does not wait for the activity UI. It goes straight on
-            // to store the event below. The later finish goes through StartFinishAcitivityEvent
+            // to store the event below. The later finish goes through StartFinishActivityEvent
             // and OnFinishActivityEventEnd.
             if (current_new_event.ae_type == EventKind.Activity)
             {
@@ -607,7 +607,7 @@ public class Events : DataManager<Events, EventDataChangedParam>
             // with UpdateList.
             if (current_new_event.is_task_event)
             {
-                CurTask.Instance.OnCurTaskChapteEventEnded(current_new_event.task_id, current_new_event.chapter_event_result);
+                CurTask.Instance.OnCurTaskChapterEventEnded(current_new_event.task_id, current_new_event.chapter_event_result);
             }
             else
             {
@@ -636,7 +636,7 @@ public class Events : DataManager<Events, EventDataChangedParam>
     }
 
     //活动事件后续处理
-    public bool StartFinishAcitivityEvent(EventData e)
+    public bool StartFinishActivityEvent(EventData e)
     {
         //确保没有弹窗遮挡
         if (BlockCheckTriggerEventUIMarker.ui_blockers.Count > 0)
@@ -877,7 +877,7 @@ public class Events : DataManager<Events, EventDataChangedParam>
                 if (e == null)
                 {
                     UILog.Log("触发剧本事件成功", t.at_name, sub.ats_name, "但遇到不支持的事件类型");
-                    CurTask.Instance.OnCurTaskChapteEventEnded(t.id, ChapterEventResultType.ReqEventRetUnsupportedEvent);
+                    CurTask.Instance.OnCurTaskChapterEventEnded(t.id, ChapterEventResultType.ReqEventRetUnsupportedEvent);
                 }
                 else
                 {
@@ -888,13 +888,13 @@ public class Events : DataManager<Events, EventDataChangedParam>
             else
             {
                 UILog.Log("触发剧本事件失败", t.at_name, sub.ats_name, ">>>", api.msg, api.code);
-                CurTask.Instance.OnCurTaskChapteEventEnded(t.id, ChapterEventResultType.ReqEventServerError, string.Format("{0}({1})", api.msg, api.code));
+                CurTask.Instance.OnCurTaskChapterEventEnded(t.id, ChapterEventResultType.ReqEventServerError, string.Format("{0}({1})", api.msg, api.code));
             }
         }
         else
         {
             UILog.Log("获取剧本事件出错", t.at_name, sub.ats_name, ">>>", api.error);
-            CurTask.Instance.OnCurTaskChapteEventEnded(t.id, ChapterEventResultType.ReqEventNetworkError, api.error);
+            CurTask.Instance.OnCurTaskChapterEventEnded(t.id, ChapterEventResultType.ReqEventNetworkError, api.error);
         }
     }
 

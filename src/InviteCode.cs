@@ -6,7 +6,7 @@ using UnityEngine;
 using DG.Tweening;
 using LitJson;
 
-public class InvidePrize : PrizeItem
+public class InvitePrize : PrizeItem
 {
     public int id;                      // 物品id
     public int atp_type;                // 物品类型
@@ -209,10 +209,10 @@ public class InviteCode : DataManager<InviteCode, InviteCodeDataChangedParam>
         {
             if (api.code == 1000)
             {
-                List<InvidePrize> prize = new List<InvidePrize>();
+                List<InvitePrize> prize = new List<InvitePrize>();
                 api.data.ForEach((childjsd) =>
                 {
-                    InvidePrize p = new InvidePrize();
+                    InvitePrize p = new InvitePrize();
 
                     p.id = childjsd["id"].AsInt();
                     p.atp_type = childjsd["atp_type"].AsInt();

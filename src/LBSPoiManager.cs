@@ -486,8 +486,8 @@ public class LBSPoiManager : MonoSingleton<LBSPoiManager>
             ReSetDisplay(true); // 扫描到新增的兴趣点
         }
 
-        MonoSingleton<CurTask>.Instance.OnPlayerChangeSelectdPoi();
-        MonoSingleton<CurActivityEvent>.Instance.OnPlayerChangeSelectdPoi();
+        MonoSingleton<CurTask>.Instance.OnPlayerChangeSelectedPoi();
+        MonoSingleton<CurActivityEvent>.Instance.OnPlayerChangeSelectedPoi();
     }
 
     public void ClearSelectedPoi()
@@ -536,8 +536,8 @@ public class LBSPoiManager : MonoSingleton<LBSPoiManager>
         if (current_poi != null && Input.GetMouseButtonDown(0) && null == EventSystem.current.currentSelectedGameObject)
         {
             ClearSelectedPoi();
-            MonoSingleton<CurTask>.Instance.OnPlayerChangeSelectdPoi();
-            MonoSingleton<CurActivityEvent>.Instance.OnPlayerChangeSelectdPoi();
+            MonoSingleton<CurTask>.Instance.OnPlayerChangeSelectedPoi();
+            MonoSingleton<CurActivityEvent>.Instance.OnPlayerChangeSelectedPoi();
         }
     }
 

@@ -151,7 +151,7 @@ public abstract class LBSPoiUI : MonoBehaviour
         {
             if (!string.IsNullOrEmpty(poi.Ali_appid))
             {
-                MonoSingleton<NativeApp>.Instance.LanchMiniProgAL(poi.Ali_appid, poi.Ali_Path, string.Empty);
+                MonoSingleton<NativeApp>.Instance.LaunchMiniProgAL(poi.Ali_appid, poi.Ali_Path, string.Empty);
             }
             else
             {
@@ -162,7 +162,7 @@ public abstract class LBSPoiUI : MonoBehaviour
         {
             if (!string.IsNullOrEmpty(poi.WX_Appid))
             {
-                MonoSingleton<NativeApp>.Instance.LanchMiniProgWX(poi.WX_Appid, poi.WX_Path);
+                MonoSingleton<NativeApp>.Instance.LaunchMiniProgWX(poi.WX_Appid, poi.WX_Path);
             }
             else
             {

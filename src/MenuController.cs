@@ -25,7 +25,7 @@ public class MenuController : MonoSingleton<MenuController>
 
     public void OnWeiXinLoginAuthSuccess(string auth_code)
     {
-        StartCoroutine(RunLogin(auth_code, LoginParamSorue.WeiXin, PlayerType.WeiXin));
+        StartCoroutine(RunLogin(auth_code, LoginParamSource.WeiXin, PlayerType.WeiXin));
     }
 
     public void OnWeiXinLoginAuthFail(string reason)
@@ -35,7 +35,7 @@ public class MenuController : MonoSingleton<MenuController>
 
     public void OnAliPayLoginAuthSuccess(string auth_code)
     {
-        StartCoroutine(RunLogin(auth_code, LoginParamSorue.ALiPay, PlayerType.ALiPay));
+        StartCoroutine(RunLogin(auth_code, LoginParamSource.ALiPay, PlayerType.ALiPay));
     }
 
     public void OnAliPayLoginAuthFail(string reason)
@@ -70,7 +70,7 @@ public class MenuController : MonoSingleton<MenuController>
         }
         else
         {
-            Player.Instance.FillDataFormJson(api.data, true, true);
+            Player.Instance.FillDataFromJson(api.data, true, true);
             Player.Instance.PlayerType = player_type;
             UILog.Log("登录成功", Player.Instance.user_id, Player.Instance.nick_name);
 

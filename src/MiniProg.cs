@@ -50,7 +50,7 @@ public class MiniProg : DataManager<MiniProg, MiniProgDataChangedParam>
             }
             else
             {
-                MonoSingleton<NativeApp>.Instance.LanchMiniProgWX(mpd.psp_appid, mpd.psp_wxpath);
+                MonoSingleton<NativeApp>.Instance.LaunchMiniProgWX(mpd.psp_appid, mpd.psp_wxpath);
             }
         }
         else
@@ -62,7 +62,7 @@ public class MiniProg : DataManager<MiniProg, MiniProgDataChangedParam>
             else
             {
                 // psp_wxpath is passed to the Alipay launch as well.
-                MonoSingleton<NativeApp>.Instance.LanchMiniProgAL(mpd.psp_appid, mpd.psp_wxpath, string.Empty);
+                MonoSingleton<NativeApp>.Instance.LaunchMiniProgAL(mpd.psp_appid, mpd.psp_wxpath, string.Empty);
             }
         }
     }

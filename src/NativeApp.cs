@@ -212,10 +212,10 @@ public class NativeApp : MonoSingleton<NativeApp>
         }
     }
 
-    public void LanchMiniProgWX(string id, string param = null)
+    public void LaunchMiniProgWX(string id, string param = null)
     {
-        UILog.Log("LanchMiniProgWX", "id", id, "param", param);
-        // WeChat receives null for a missing param, while LanchMiniProgAL passes an empty string
+        UILog.Log("LaunchMiniProgWX", "id", id, "param", param);
+        // WeChat receives null for a missing param, while LaunchMiniProgAL passes an empty string
         // instead.
         if (string.IsNullOrEmpty(param))
         {
@@ -231,9 +231,9 @@ public class NativeApp : MonoSingleton<NativeApp>
         }
     }
 
-    public void LanchMiniProgAL(string id, string page = "", string param = "")
+    public void LaunchMiniProgAL(string id, string page = "", string param = "")
     {
-        UILog.Log("LanchMiniProgAL", "id", id, "page", page, "param", param);
+        UILog.Log("LaunchMiniProgAL", "id", id, "page", page, "param", param);
         if (string.IsNullOrEmpty(page))
         {
             page = string.Empty;

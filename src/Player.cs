@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using LitJson;
 using UnityEngine;
 
-public class LoginParamSorue
+public class LoginParamSource
 {
     /// <summary>
     /// These are static fields, not constants, so any code can reassign them.
@@ -156,14 +156,14 @@ public class Player : DataManager<Player, PlayerDataChangedParam>
         OpenedInfo = new Dictionary<int, OpenBoxData>();
         SealAccount = 0;
         Minprogram = null;
-        // -1 means no frame chosen. FillDataFormJson falls back to the same value when the field
+        // -1 means no frame chosen. FillDataFromJson falls back to the same value when the field
         // is absent.
         Pictureframeid = -1;
         openid = string.Empty;
         phonetoken = string.Empty;
     }
 
-    public void FillDataFormJson(JsonData data, bool Id_UserPhone, bool SealAccount)
+    public void FillDataFromJson(JsonData data, bool Id_UserPhone, bool SealAccount)
     {
         // When false, user_id and phone keep their current values, as in the periodic refresh.
         if (Id_UserPhone)
@@ -293,7 +293,7 @@ public class Player : DataManager<Player, PlayerDataChangedParam>
             if (1000 == api.code)
             {
                 // Refreshes leave user_id, phone, SealAccount and Minprogram untouched.
-                FillDataFormJson(api.data, false, false);
+                FillDataFromJson(api.data, false, false);
                 UILog.Log("更新用户数据成功");
 
                 TriggerDataChanged(new PlayerDataChangedParam());

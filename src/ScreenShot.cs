@@ -33,13 +33,13 @@ public class ScreenShot : MonoSingleton<ScreenShot>
 		if (Directory.Exists(directorypath))
 		{
 			DirectoryInfo dir = new DirectoryInfo(directorypath);
-			FileInfo[] fils = dir.GetFiles("*", SearchOption.TopDirectoryOnly);
-			for (int i = 0; i < fils.Length; i++)
+			FileInfo[] files = dir.GetFiles("*", SearchOption.TopDirectoryOnly);
+			for (int i = 0; i < files.Length; i++)
 			{
 				//文件名//扩展
-				if (fils[i].Name.EndsWith(".png") || fils[i].Name.EndsWith(".jpg"))
+				if (files[i].Name.EndsWith(".png") || files[i].Name.EndsWith(".jpg"))
 				{
-					string path = directorypath + @"/" + fils[i].Name;
+					string path = directorypath + @"/" + files[i].Name;
 					//删除文件
 					File.Delete(path);
 					UILog.Log("删旧截图", path);

@@ -305,7 +305,7 @@ public class UIBag : MonoSingleton<UIBag>
 			detail_make_bt.gameObject.SetActive(true);
 		}
 
-		detail_nav_bt.gameObject.SetActive(item.CanNaV());
+		detail_nav_bt.gameObject.SetActive(item.CanNav());
 	}
 
 	//刷新票据有效期
@@ -554,7 +554,7 @@ public class UIBag : MonoSingleton<UIBag>
 			UILog.Log("道具导航出错", "找不到道具数据", cur_item_id);
 			return;
 		}
-		if (!item.CanNaV())
+		if (!item.CanNav())
 		{
 			UILog.Log("道具导航出错", "非可导航道具", item.id, item.pmk_type, item.pmk_name, item.p_storeid);
 			return;

@@ -334,15 +334,15 @@ public abstract class UIEventBase<T> : MonoSingleton<T> where T : UIEventBase<T>
                     // after the player has seen the result.
                     if (api.msg == "0")
                     {
-                        CurTask.Instance.OnCurTaskChapteEventEnded(t.id, CurTask.Evchapterevent_ResultState.剧本结束, "完成章节事件, 剧本结束");
+                        CurTask.Instance.OnCurTaskChapterEventEnded(t.id, CurTask.Evchapterevent_ResultState.剧本结束, "完成章节事件, 剧本结束");
                     }
                     else if (api.msg == "1")
                     {
-                        CurTask.Instance.OnCurTaskChapteEventEnded(t.id, CurTask.Evchapterevent_ResultState.进入下一事件, "完成章节事件, 进入下一事件");
+                        CurTask.Instance.OnCurTaskChapterEventEnded(t.id, CurTask.Evchapterevent_ResultState.进入下一事件, "完成章节事件, 进入下一事件");
                     }
                     else if (api.msg == "2")
                     {
-                        CurTask.Instance.OnCurTaskChapteEventEnded(t.id, CurTask.Evchapterevent_ResultState.进入下一章节, "完成章节事件, 进入下一章节");
+                        CurTask.Instance.OnCurTaskChapterEventEnded(t.id, CurTask.Evchapterevent_ResultState.进入下一章节, "完成章节事件, 进入下一章节");
                     }
                     break;
                 }
@@ -357,7 +357,7 @@ public abstract class UIEventBase<T> : MonoSingleton<T> where T : UIEventBase<T>
                     yield return pop;
                     // On a server error the story is deactivated and there is no retry, unlike a
                     // normal event.
-                    CurTask.Instance.OnCurTaskChapteEventEnded(t.id, CurTask.Evchapterevent_ResultState.出错, "到达章节目标后, 向服务器请求完成章节事件时返回出错, 被动取消剧本激活");
+                    CurTask.Instance.OnCurTaskChapterEventEnded(t.id, CurTask.Evchapterevent_ResultState.出错, "到达章节目标后, 向服务器请求完成章节事件时返回出错, 被动取消剧本激活");
                     break;
                 }
             }
@@ -370,7 +370,7 @@ public abstract class UIEventBase<T> : MonoSingleton<T> where T : UIEventBase<T>
                 Message.Instance.AddLocalMessage($"完成章节事件[{t.at_name}-{sub.ats_name}]出错：{api.www.error}");
 
                 yield return pop;
-                CurTask.Instance.OnCurTaskChapteEventEnded(t.id, CurTask.Evchapterevent_ResultState.网络错误, "到达章节目标后, 向服务器请求完成章节事件时出现网络错误, 被动取消剧本激活");
+                CurTask.Instance.OnCurTaskChapterEventEnded(t.id, CurTask.Evchapterevent_ResultState.网络错误, "到达章节目标后, 向服务器请求完成章节事件时出现网络错误, 被动取消剧本激活");
                 break;
             }
         }

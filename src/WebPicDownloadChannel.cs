@@ -31,7 +31,7 @@ public class WebPicDownloadChannel : MonoBehaviour
 
     private void Update()
     {
-        ChekStartDownLoad();
+        CheckStartDownLoad();
     }
 
     public WebPicDownloadTask AddTask(string url, OnWebPicDownload receiver)
@@ -66,7 +66,7 @@ public class WebPicDownloadChannel : MonoBehaviour
     }
 
     // 单线程，不用考虑线程安全
-    void ChekStartDownLoad()
+    void CheckStartDownLoad()
     {
         // 检查缓存
         WebPicDownloadTask task = null;

@@ -17,10 +17,10 @@ public class WebPicDownloadHelper : MonoBehaviour
 
     public void StartDownLoadPics(string url, int url_hash_code)
     {
-        StartCoroutine(RuntDownLoadPics(url, url_hash_code));
+        StartCoroutine(RunDownLoadPics(url, url_hash_code));
     }
 
-    IEnumerator RuntDownLoadPics(string url, int url_hash_code)
+    IEnumerator RunDownLoadPics(string url, int url_hash_code)
     {
         Texture2D tex = null;
         var is_in_cache_list = MonoSingleton<WebPicCacher>.Instance.IsInCacheList(url_hash_code);

@@ -110,9 +110,9 @@ public class ExchangeInviteTests : GameTest
         var rows = UIMiniProg.Instance.items.Where(r => r.gameObject.activeSelf).ToArray();
         Assert.Equal("示例商业街（微信）", rows[0].name_txt.text);
         rows[0].OnClick();
-        Assert.Contains("LanchMiniProgWX, id, wx_demo_street, param, pages/home/home", Output.ToString());
+        Assert.Contains("LaunchMiniProgWX, id, wx_demo_street, param, pages/home/home", Output.ToString());
         rows[1].OnClick();
-        Assert.Contains("LanchMiniProgAL, id, ali_demo_street", Output.ToString());
+        Assert.Contains("LaunchMiniProgAL, id, ali_demo_street", Output.ToString());
         rows[2].OnClick();
         Assert.Equal("微信小程序ID为空，无法调用", App.Instance.tip_text.text);
     }

@@ -191,7 +191,7 @@ public class MapTests : GameTest
         Assert.Equal(0.5f, LBSPoiManager.Instance.poi_canvas_group.alpha);
         Player.Instance.PlayerType = PlayerType.Phone;
         banner.onClickCallMiniProg();
-        Assert.Contains("LanchMiniProgWX, id, wx_coffee, param, pages/shop/shop", Output.ToString());
+        Assert.Contains("LaunchMiniProgWX, id, wx_coffee, param, pages/shop/shop", Output.ToString());
 
         LBSPoiManager.Instance.ClearSelectedPoi();
         Assert.Null(LBSPoiManager.Instance.current_poi);
@@ -238,7 +238,7 @@ public class MapTests : GameTest
             Assert.Equal(DeviceOrientationMonitor.Instance.Attitude, ar.transform.rotation);
             Assert.NotEqual(Quaternion.identity, ar.transform.rotation);
             // The width's angle of a 60 degree high view on a 9:16 portrait screen.
-            Assert.Equal(35.98, ar.SightAngleWidtht, 2);
+            Assert.Equal(35.98, ar.SightAngleWidth, 2);
         }
         finally { Input.gyro.attitude = Quaternion.identity; }
     }
