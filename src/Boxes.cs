@@ -157,19 +157,19 @@ public class Boxes : DataManager<Boxes, BoxesDataChangedParam>
                     new_boxes.Add(box, box.box_Id);
                 });
 
-                var act = new BoxesDataChangedParam();
-                act.act = PoisDataChangAct.UpdateList;
+                var param = new BoxesDataChangedParam();
+                param.act = PoisDataChangAct.UpdateList;
                 // The diff is taken against the old list before it is replaced. Boxes in both
                 // lists are updated in place and appear in neither. Fake boxes from CreRandomBox
                 // are absent from the reply, so they show up as removed.
-                act.old_removed = boxes.List.Where(who => !new_boxes.ContainsKey(who.box_Id )).ToList(); 
-                act.new_added = new_boxes.List.Where(who => !boxes.ContainsKey(who.box_Id)).ToList();
+                param.old_removed = boxes.List.Where(who => !new_boxes.ContainsKey(who.box_Id )).ToList(); 
+                param.new_added = new_boxes.List.Where(who => !boxes.ContainsKey(who.box_Id)).ToList();
                 boxes = new_boxes;
 
-                UILog.Log("获取宝箱数据成功", $"删除{act.old_removed.Count}个, 新增{act.new_added.Count}个, 总计{boxes.Count}个");
+                UILog.Log("获取宝箱数据成功", $"删除{param.old_removed.Count}个, 新增{param.new_added.Count}个, 总计{boxes.Count}个");
                 GetBoxesSuccessOnce = true;
                 GetBoxesSuccess = true;
-                TriggerDataChanged(act);
+                TriggerDataChanged(param);
             }
             else
             {
@@ -241,9 +241,9 @@ public class Boxes : DataManager<Boxes, BoxesDataChangedParam>
         if (null == MonoSingleton<Bag>.Instance.FindKeyItem(box.key_Id))
         {
             // Without a matching key, OK means coins and Cancel aborts.
-            var pop1 = new WaitPopOkCancel($"您没有打开该宝箱的{box.key_Id}级钥匙，要用{box.Usepoints}金币打开它吗？");
-            yield return pop1;
-            use_what = pop1.sel_ok ? 1 : 0;
+            var pop = new WaitPopOkCancel($"您没有打开该宝箱的{box.key_Id}级钥匙，要用{box.Usepoints}金币打开它吗？");
+            yield return pop;
+            use_what = pop.sel_ok ? 1 : 0;
         }
         else
         {

@@ -128,8 +128,7 @@ public class LBSPoi
     public string ToDebugString()
     {
         // Anything not a Shop is labelled as a box with its box_Id.
-        var str = cls_type == PoiClsType.Shop ? Name : "宝箱" + box_Id;
-        return str;
+        return cls_type == PoiClsType.Shop ? Name : "宝箱" + box_Id;
     }
     #endregion
 

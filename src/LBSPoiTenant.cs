@@ -181,8 +181,7 @@ public class LBSPoiTenant : LBSPoiUI
         if (isExpand)
         {
             Vector2 offsetMin = frame.rectTransform.offsetMin;
-            Vector2 offsetMax = frame.rectTransform.offsetMax;
-            // Setting offsetMin.y to -extFrameHeight moves the frame's bottom edge down to make
+                // Setting offsetMin.y to -extFrameHeight moves the frame's bottom edge down to make
             // room for the opened panel.
             offsetMin.y = -extFrameHeight;
             frame.rectTransform.offsetMin = offsetMin;
@@ -196,7 +195,6 @@ public class LBSPoiTenant : LBSPoiUI
         exPark.SetActive(false);
 
         Vector2 offsetMin = frame.rectTransform.offsetMin;
-        Vector2 offsetMax = frame.rectTransform.offsetMax;
         // Restores the collapsed bottom edge, mirroring the expansion in OnSelect.
         offsetMin.y = -defFrameHeight;
         frame.rectTransform.offsetMin = offsetMin;

@@ -402,7 +402,7 @@ public class NativeApp : MonoSingleton<NativeApp>
     /// </summary>
     public string net_con_type { get; private set; }
     public string isp_name { get; private set; }
-    public int net_siganal_level { get; private set; }
+    public int net_signal_level { get; private set; }
 
     /// <summary>
     /// 调用Android弹出Toast
@@ -460,7 +460,7 @@ public class NativeApp : MonoSingleton<NativeApp>
         string[] tmp = param.Split(',');
         net_con_type = (0 < tmp.Length) ? tmp[0] : "NETWORK_NONE";
         isp_name = (1 < tmp.Length) ? tmp[1] : string.Empty;
-        net_siganal_level = ("NETWORK_NONE" == net_con_type) ? 0 : ((2 < tmp.Length) ? int.Parse(tmp[2]) : 0);
+        net_signal_level = ("NETWORK_NONE" == net_con_type) ? 0 : ((2 < tmp.Length) ? int.Parse(tmp[2]) : 0);
 
         UILog.Info("onNetworkStatusChanged", Time.realtimeSinceStartup, param);
     }

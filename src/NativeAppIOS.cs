@@ -11,7 +11,7 @@ public class NativeAppIOS : MonoSingleton<NativeAppIOS>
     #region public fields
     static public string net_con_type { get; private set; }
     static public string isp_name { get; private set; }
-    static public int net_siganal_level { get; private set; }
+    static public int net_signal_level { get; private set; }
     #endregion
 
     protected override void Awake()
@@ -137,7 +137,7 @@ public class NativeAppIOS : MonoSingleton<NativeAppIOS>
         UILog.Info("onNetworkStatusChanged", Time.realtimeSinceStartup, status);
         net_con_type = status;
         isp_name = string.Empty;
-        net_siganal_level = ("NotConnect" == net_con_type || "None" == net_con_type) ? 0 : 1;
+        net_signal_level = ("NotConnect" == net_con_type || "None" == net_con_type) ? 0 : 1;
     }
     #endregion
 

@@ -112,11 +112,7 @@ public class Tasks : DataManager<Tasks, TaskDataChangedParam>
 				task_list = new_list;
 				task_dic = new_dic;
 				SortTaskList4Display();
-				UILog.Log(new object[]
-				{
-					"获取剧本列表成功",
-					string.Format("有效数据{0}/{1}个", valid_count, api.data.Count)
-				});
+				UILog.Log("获取剧本列表成功", string.Format("有效数据{0}/{1}个", valid_count, api.data.Count));
 				GetTasksSuccessOnce = true;
 				GetTasksSuccess = true;
 				TaskDataChangedParam param = new TaskDataChangedParam();
@@ -125,23 +121,14 @@ public class Tasks : DataManager<Tasks, TaskDataChangedParam>
 			}
 			else
 			{
-				UILog.Log(new object[]
-				{
-					"获取剧本列表失败",
-					api.msg,
-					api.code
-				});
+				UILog.Log("获取剧本列表失败", api.msg, api.code);
 				GetTasksSuccessOnce = true;
 				GetTasksSuccess = true;
 			}
 		}
 		else
 		{
-			UILog.Log(new object[]
-			{
-				"获取剧本列表出错",
-				api.error
-			});
+			UILog.Log("获取剧本列表出错", api.error);
 			if (pop_error)
 			{
 				App.PopOK("获取剧本列表出错：" + api.error);
@@ -248,12 +235,7 @@ public class Tasks : DataManager<Tasks, TaskDataChangedParam>
 		{
 			if (string.IsNullOrEmpty(t.start_date))
 			{
-				UILog.Log(new object[]
-				{
-					"已领取剧本数据字段start_date为空不合法",
-					t.id,
-					t.at_name
-				});
+				UILog.Log("已领取剧本数据字段start_date为空不合法", t.id, t.at_name);
 				// A missing start is replaced by "now", in the same format that str2date reads
 				// elsewhere.
 				t.start_date = DateTime.Now.ToString("yyyy/MM/dd HH:mm");
@@ -412,10 +394,7 @@ public class Tasks : DataManager<Tasks, TaskDataChangedParam>
 
 	public void StartUpdateTasksStateLoop()
 	{
-		UILog.Log(new object[]
-		{
-			"StartUpdateTasksStateLoop"
-		});
+		UILog.Log("StartUpdateTasksStateLoop");
 		// Guests never run the loop. The null check keeps a second coroutine from starting.
 		if (!MonoSingleton<Player>.Instance.CheckGuest(show_tips: false) && cor_loop == null)
 		{
@@ -425,10 +404,7 @@ public class Tasks : DataManager<Tasks, TaskDataChangedParam>
 
 	public void StopUpdateTasksStateLoop()
 	{
-		UILog.Log(new object[]
-		{
-			"StopUpdateTasksStateLoop"
-		});
+		UILog.Log("StopUpdateTasksStateLoop");
 		if (!MonoSingleton<Player>.Instance.CheckGuest(show_tips: false) && cor_loop != null)
 		{
 			StopCoroutine(cor_loop);
@@ -526,21 +502,14 @@ public class Tasks : DataManager<Tasks, TaskDataChangedParam>
 					// task.
 					if (task.id != jsd["id"].AsInt())
 					{
-						UILog.Log(new object[]
-						{
-							"接口数据不合法: 领取剧本接口返回的剧本ID和传入ID不一致"
-						});
+						UILog.Log("接口数据不合法: 领取剧本接口返回的剧本ID和传入ID不一致");
 					}
 					Json2Task(task, jsd);
 				}
 				task.CheckState(DateTime.Now);
 				// Joining changes the state, so the display order must be refreshed.
 				SortTaskList4Display();
-				UILog.Log(new object[]
-				{
-					"开启剧本成功",
-					task_id
-				});
+				UILog.Log("开启剧本成功", task_id);
 				App.PopTip("开启剧本成功");
 				TaskDataChangedParam param = new TaskDataChangedParam();
 				param.ev = TaskDataChangedEv.UpdateOne;
@@ -549,22 +518,13 @@ public class Tasks : DataManager<Tasks, TaskDataChangedParam>
 			}
 			else
 			{
-				UILog.Log(new object[]
-				{
-					"开启剧本失败",
-					api.msg,
-					api.code
-				});
+				UILog.Log("开启剧本失败", api.msg, api.code);
 				App.PopOK(api.msg);
 			}
 		}
 		else
 		{
-			UILog.Log(new object[]
-			{
-				"开启剧本出错",
-				api.error
-			});
+			UILog.Log("开启剧本出错", api.error);
 			App.PopOK(api.error);
 		}
 	}

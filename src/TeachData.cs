@@ -103,11 +103,7 @@ public class TeachData : DataManager<TeachData, TeachDataChangedParam>
 			}
 			List<string> pic_names = new List<string>();
 			string list_file_url = root_url + "list.txt";
-			UILog.Log(new object[]
-			{
-				"加载教学图片列表",
-				list_file_url
-			});
+			UILog.Log("加载教学图片列表", list_file_url);
 			UnityWebRequest uwr = UnityWebRequest.Get(list_file_url);
 			yield return uwr.SendWebRequest();
 			// If list.txt fails to load, no images load, but end is still called.
@@ -127,7 +123,7 @@ public class TeachData : DataManager<TeachData, TeachDataChangedParam>
 				ms.Close();
 			}
 			uwr.Dispose();
-			List<Texture2D> Textures = new List<Texture2D>();
+			List<Texture2D> textures = new List<Texture2D>();
 			for (int i = 0; i < pic_names.Count; i++)
 			{
 				string pic_url = root_url + pic_names[i];
@@ -143,7 +139,7 @@ public class TeachData : DataManager<TeachData, TeachDataChangedParam>
 					tex.wrapMode = TextureWrapMode.Clamp;
 					if (tex.LoadImage(bytes, markNonReadable: true))
 					{
-						Textures.Add(tex);
+						textures.Add(tex);
 					}
 					else
 					{
@@ -152,29 +148,18 @@ public class TeachData : DataManager<TeachData, TeachDataChangedParam>
 				}
 				else
 				{
-					UILog.Log(new object[]
-					{
-						"加载教学图片失败",
-						pic_url,
-						error
-					});
+					UILog.Log("加载教学图片失败", pic_url, error);
 				}
 				uwr.Dispose();
 			}
 			// pics is the cached list itself, so the sprites are added to Teach_Pic_AR or
 			// Teach_Pic_LBS.
-			Textures.ForEach(delegate(Texture2D tex)
+			textures.ForEach(delegate(Texture2D tex)
 			{
-				pics.Add(Sprite.Create(tex, new Rect(0f, 0f, (float)tex.width, (float)tex.height), new Vector2(0.5f, 0.5f)));
+				pics.Add(Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f)));
 			});
 			yield return null;
-			UILog.Log(new object[]
-			{
-				"加载教学图片结束",
-				pics.Count,
-				"用时",
-				Time.realtimeSinceStartup - time
-			});
+			UILog.Log("加载教学图片结束", pics.Count, "用时", Time.realtimeSinceStartup - time);
 			if (end != null)
 			{
 				end();

@@ -207,8 +207,7 @@ public class WebPicCacher : MonoSingleton<WebPicCacher>
         // 2x2 is only the starting size; LoadImage resizes the texture to the decoded image. A
         // texture is returned whether or not decoding succeeded.
         Texture2D tex = new Texture2D(2, 2, TextureFormat.RGBA32, false, true);
-        if (tex.LoadImage(bytes, true))
-        { }
+        tex.LoadImage(bytes, true);
         return tex;
     }
 
