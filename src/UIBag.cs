@@ -414,7 +414,7 @@ public class UIBag : MonoSingleton<UIBag>
 		{
 			return;
 		}
-		MonoSingleton<UIBagItemSell>.Instance.Shwo4ItemSell(item.pmk_pic, item.pmk_name, item.pmk_integral, item.pmk_counts,
+		MonoSingleton<UIBagItemSell>.Instance.Show4ItemSell(item.pmk_pic, item.pmk_name, item.pmk_integral, item.pmk_counts,
 			(int sell_count) =>
 			{
 				if (item_id != cur_item_id)

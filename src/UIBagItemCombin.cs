@@ -273,7 +273,7 @@ public class UIBagItemCombinFormula : MonoBehaviour
 		real_cnt += (t.rect.width - real_cnt * (grid.cellSize.x + grid.spacing.x) >= grid.cellSize.x) ? 1 : 0;
 		// Pads the ingredient count up to whole rows, with at least two rows. With 4 per row, 3
 		// ingredients give max(4, 8) = 8 cells, and 9 ingredients give 12.
-		real_cnt = Mathf.Max(Mathf.CeilToInt((float)avai_cnt / (float)real_cnt) * real_cnt, 2 * real_cnt);
+		real_cnt = Mathf.Max(Mathf.CeilToInt((float)avai_cnt / real_cnt) * real_cnt, 2 * real_cnt);
 		// When no column fits, the count is 0 and only the ingredient cells are shown.
 		real_cnt = real_cnt > 0 ? real_cnt : avai_cnt;
 		for (; index_i < real_cnt; index_i++)

@@ -44,7 +44,7 @@ public class UIBagItemSell : MonoSingleton<UIBagItemSell>
 
 	//逻辑方法================================================================================
 
-	public void Shwo4ItemSell(string icon, string title, int price, int total_count, Action<int> ok, Action cancel)
+	public void Show4ItemSell(string icon, string title, int price, int total_count, Action<int> ok, Action cancel)
 	{
 		Show(icon, title, price, total_count, ok, cancel);
 		sell_gold.SetActive(true);

@@ -37,9 +37,9 @@ public class UIEventAudioHelper : MonoBehaviour
     /// true lowers the background music and false restores it. Every play path lowers it; pause,
     /// stop and end restore it.
     /// </summary>
-    void BgMusicVolumeDown(bool volume_wown)
+    void BgMusicVolumeDown(bool volume_down)
     {
-        if (volume_wown)
+        if (volume_down)
         {
             MonoSingleton<Sound>.Instance.BgMusicVolumeDown();
         }

@@ -363,14 +363,14 @@ public class UIEventStory : MonoSingleton<UIEventStory>
                 var win = this.e.aeq_option1 == this.e.player_answer;
                 // Index text maps to a letter, so "2" becomes 'C'. Text that does not parse falls
                 // back to 0, which is 'A'.
-                var rigth_answer = (char)('A' + this.e.aeq_option1.TryParseInt(0));
+                var right_answer = (char)('A' + this.e.aeq_option1.TryParseInt(0));
                 if (this.e.finish_prize.Count == 0)
                 {
-                    yield return new WaitPopPrize((win ? "恭喜你答对了" : ("很遗憾，正确答案是" + rigth_answer)) + "，谢谢参与");
+                    yield return new WaitPopPrize((win ? "恭喜你答对了" : ("很遗憾，正确答案是" + right_answer)) + "，谢谢参与");
                 }
                 else
                 {
-                    yield return new WaitPopPrize((win ? "恭喜你答对了" : ("很遗憾，正确答案是" + rigth_answer)) + "，获得以下奖励：", e.finish_prize.ConvertAll<PrizeItem>(p => p));
+                    yield return new WaitPopPrize((win ? "恭喜你答对了" : ("很遗憾，正确答案是" + right_answer)) + "，获得以下奖励：", e.finish_prize.ConvertAll<PrizeItem>(p => p));
                 }
             }
         }

@@ -84,9 +84,9 @@ public class UIEventVideoHelper : MonoBehaviour
             exit_full_screen_bt.gameObject.SetActive(false);
         }
     }
-    void BgMusicVolumeDown(bool volume_wown)
+    void BgMusicVolumeDown(bool volume_down)
     {
-        if (volume_wown)
+        if (volume_down)
         {
             MonoSingleton<Sound>.Instance.BgMusicVolumeDown();
         }

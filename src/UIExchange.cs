@@ -103,11 +103,11 @@ public class UIExchange : MonoSingleton<UIExchange>
     UIExchangeItem AddItem()
     {
         // Clones the first row, so the list must hold at least one item.
-        var x = this.items[0].gameObject;
-        var a = Instantiate(x).GetComponent<UIExchangeItem>();
-        a.transform.SetParent(x.transform.parent, false);
-        this.items.Add(a);
-        return a;
+        var org_obj = this.items[0].gameObject;
+        var item = Instantiate(org_obj).GetComponent<UIExchangeItem>();
+        item.transform.SetParent(org_obj.transform.parent, false);
+        this.items.Add(item);
+        return item;
     }
 
     public void Show()

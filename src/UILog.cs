@@ -247,7 +247,7 @@ public class UILog : MonoSingleton<UILog>
 		// Example with 120 lines, 50 per block and 5 blocks: 3 blocks are used, the top one
 		// holding 20 and the others 50 each. Only the top block is partial, matching InsertLog.
 		// Lines beyond blocks × 50 are not shown.
-		int max_used_count = Mathf.Min(this.log_txt_list.Count, Mathf.CeilToInt((float)str.Count / (float)max_log_per_txt_show));//需要使用的log_txt_list个数
+		int max_used_count = Mathf.Min(this.log_txt_list.Count, Mathf.CeilToInt((float)str.Count / max_log_per_txt_show));//需要使用的log_txt_list个数
 																																//遍历需要使用的每一个log_txt_list元素
 		int index = 0;
 		int start_index = 0;

@@ -35,7 +35,7 @@ public class UIMissionItem : MonoBehaviour
     public Button replay_button;
     //----------------------------------------------------------
     private float intro_txt_def_height;
-    private bool chek_intro_txt_len_once;
+    private bool check_intro_txt_len_once;
     //----------------------------------------------------------
 
     public int task_id { get; private set; }
@@ -56,7 +56,7 @@ public class UIMissionItem : MonoBehaviour
     {
         //----------------------------------------------------------
         // 修正展开按钮刷新问题
-        if (this.gameObject.activeInHierarchy && this.chek_intro_txt_len_once)
+        if (this.gameObject.activeInHierarchy && this.check_intro_txt_len_once)
         {
             // The auto-height copy grows to fit the full text. The check runs in Update rather
             // than in Refresh, so that rect has been laid out with the new text. The 10-unit
@@ -74,7 +74,7 @@ public class UIMissionItem : MonoBehaviour
             }
             // The check runs once per fresh Show. Expand and collapse clicks then own the button
             // state.
-            this.chek_intro_txt_len_once = false;
+            this.check_intro_txt_len_once = false;
         }
     }
 
@@ -139,7 +139,7 @@ public class UIMissionItem : MonoBehaviour
         if (!is_update)
         {
             this.intro_txt_layout.preferredHeight = this.intro_txt_def_height;
-            this.chek_intro_txt_len_once = true;
+            this.check_intro_txt_len_once = true;
         }
         //----------------------------------------------------------
         this.max_time_txt.text = t.at_hours == 0 ? $"剧本完成时限: --:--:--" : $"剧本完成时限: {time_str(t.at_hours * 60)}";

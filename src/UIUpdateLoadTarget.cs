@@ -53,7 +53,7 @@ public class UIUpdateLoadTarget : MonoBehaviour
         gameObject.SetActive(true);
         // Count is what remains, so progress is 1 minus count/allin, e.g. 3 of 12 left shows 75%;
         // allin of zero gives NaN or infinity.
-        float value = 1.0f - (float)(args.count) / (float)(args.allin);
+        float value = 1.0f - (float)args.count / args.allin;
         text.text = "正在加载识别图" + System.Math.Round(value *100).ToString() + "%";
         // Zero remaining means loading is done; the text then hides after one second.
         if (args.count == 0)

@@ -81,8 +81,8 @@ public class UIVideoTest : MonoSingleton<UIVideoTest>
     public void OnResize()
     {
         Debug.Log("OnResize");
-        float width = (float)mpc.GetVideoWidth();
-        float height = (float)mpc.GetVideoHeight();
+        float width = mpc.GetVideoWidth();
+        float height = mpc.GetVideoHeight();
         // Skips resizing until the player reports a real size; a zero width or height would divide
         // by zero below.
         if (width * height <= 0) return;
