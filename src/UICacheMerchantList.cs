@@ -29,7 +29,7 @@ public class UICacheMerchantList : MonoBehaviour
         // Must run before adding so the queue never holds more than four items.
         RemoveItem();
 
-        UICacheMerchantListItem item = Instantiate(prefab) as UICacheMerchantListItem;
+        UICacheMerchantListItem item = Instantiate(prefab);
         item.gameObject.transform.SetParent(grid.transform);
         item.gameObject.transform.localScale = new Vector3(1, 1, 1);
         item.gameObject.transform.localRotation = Quaternion.identity;

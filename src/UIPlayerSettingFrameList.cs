@@ -40,7 +40,7 @@ public class UIPlayerSettingFrameList : MonoBehaviour
 
     private UIPlayerSettingFrameItem AddItem()
     {
-        UIPlayerSettingFrameItem item = Instantiate(prefab) as UIPlayerSettingFrameItem;
+        UIPlayerSettingFrameItem item = Instantiate(prefab);
         item.gameObject.SetActive(true);
         item.gameObject.transform.SetParent(content.transform);
         item.gameObject.transform.localScale = new Vector3(1, 1, 1);

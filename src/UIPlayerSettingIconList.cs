@@ -62,7 +62,7 @@ public class UIPlayerSettingIconList : MonoBehaviour
 
     private UIPlayerSettingIconItem AddItem()
     {
-        UIPlayerSettingIconItem item = Instantiate(prefab) as UIPlayerSettingIconItem;
+        UIPlayerSettingIconItem item = Instantiate(prefab);
         item.gameObject.SetActive(true);
         item.gameObject.transform.SetParent(content.transform);
         item.gameObject.transform.localScale = new Vector3(1, 1, 1);
