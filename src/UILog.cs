@@ -27,7 +27,7 @@ public class UILog : MonoSingleton<UILog>
 	/// <summary>
 	/// Sets every no_ flag to the same value.
 	/// </summary>
-	Action<bool> slcfg = (bool b)=> {
+	Action<bool> set_log_config = (bool b)=> {
 	    MonoSingleton<UILog>.Instance.no_me = b;
 	    MonoSingleton<UILog>.Instance.no_debugview = b;
 	    MonoSingleton<UILog>.Instance.no_log = b;
@@ -53,7 +53,7 @@ public class UILog : MonoSingleton<UILog>
                 MonoSingleton<UILog>.Instance.relive_c = 0;
                 if(Time.realtimeSinceStartup - MonoSingleton<UILog>.Instance.relive_t < 2)
                 {
-                    MonoSingleton<UILog>.Instance.slcfg(MonoSingleton<UILog>.Instance.gameObject.activeSelf);
+                    MonoSingleton<UILog>.Instance.set_log_config(MonoSingleton<UILog>.Instance.gameObject.activeSelf);
                     MonoSingleton<UILog>.Instance.gameObject.SetActive(!MonoSingleton<UILog>.Instance.no_me);
                     MonoSingleton<UILog>.Instance.debug_toggle.SetActive(!MonoSingleton<UILog>.Instance.no_debugview);
                 }
